@@ -53,6 +53,44 @@ class ChoosePilot : UI.StateType
     protected GameObject floor;
     protected Texture2D grayTex;
 
+    public override void OnEnter(UI self, float time)
+    {
+        currentSelection = 0;
+        selectedTeamId = selectionIds[currentSelection];
+        firstPilotSelected = true;
+
+        OverlaysBatch batch1 = ElbetiaOffgame.Instance.UI.GetBatch("offgame_1");
+        OverlaysBatch batch2 = ElbetiaOffgame.Instance.UI.GetBatch("offgame_3");
+
+        // Panels behind the intro text, the team box and the two driver rows, with their headers.
+        boxBg1 = new Overlay(batch1, Matrix4x4.identity, new Rect(6, 70, 400, 99), new Rect(0, 74, 400, 99), Color.white);
+        boxBg2 = new Overlay(batch1, Matrix4x4.identity, new Rect(6, 205, 400, 99), new Rect(0, 74, 400, 99), Color.white);
+        boxBg3 = new Overlay(batch1, Matrix4x4.identity, new Rect(6, 317, 400, 99), new Rect(0, 74, 400, 99), Color.white);
+        boxBg4 = new Overlay(batch1, Matrix4x4.identity, new Rect(6, 416, 400, 63), new Rect(0, 74, 400, 63), Color.white);
+        header1 = new Overlay(batch1, Matrix4x4.identity, new Rect(6, 205, 291, 38), new Rect(0, 276, 291, 38), Color.white);
+        header2 = new Overlay(batch1, Matrix4x4.identity, new Rect(6, 317, 291, 38), new Rect(0, 276, 291, 38), Color.white);
+        // Locked-team panel behind the unlock text; OnExec shows it only for locked teams.
+        boxBg5 = new Overlay(batch1, Matrix4x4.identity, new Rect(460, 250, 220, 91), new Rect(0, 74, 220, 91), Color.white);
+
+        helmet1 = new Overlay(batch2, Matrix4x4.identity, new Rect(25, 369, 37, 30), ElbetiaOffgame.Instance.GetHelmetImgRect(selectedTeamId, true), Color.white);
+        helmet2 = new Overlay(batch2, Matrix4x4.identity, new Rect(25, 428, 37, 30), ElbetiaOffgame.Instance.GetHelmetImgRect(selectedTeamId, false), Color.white);
+
+        // Difficulty stars under the mode label, win stars between the unlock lines.
+        stars = new Overlay[3];
+        winStars = new Overlay[3];
+        for (int i = 0; i < 3; ++i)
+        {
+            stars[i] = new Overlay(batch1, Matrix4x4.identity, new Rect(99 + i * 18, 287, 17, 16), grayStarRect, Color.white);
+            winStars[i] = new Overlay(batch1, Matrix4x4.identity, new Rect(544 + i * 18, 297, 17, 16), grayStarRect, Color.white);
+        }
+
+        car = GameObject.Instantiate(Resources.Load("Prefabs/car_preview", typeof(GameObject))) as GameObject;
+        floor = GameObject.Instantiate(Resources.Load("Prefabs/floor", typeof(GameObject))) as GameObject;
+
+        // OnExec dresses the car and sets helmets and stars on the first frame.
+        changeCarSkin = true;
+    }
+
     public override void OnExec(UI self, float time)
     {
         if (changeCarSkin)

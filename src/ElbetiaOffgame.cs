@@ -1323,6 +1323,9 @@ public class ElbetiaOffgame : OffGame
 	
 	public class PowerUp
 	{
+		// Ids in the order of the powerups array filled in Start.
+		public const int NITRO_DURATION = 0, NITRO_POWER = 1, GRIP = 2, ENGINE_POWER_1 = 3, TIRES_DURATION = 4,
+			ENGINE_POWER_2 = 5, TANK_TEMPERATURE_1 = 6, TANK_TEMPERATURE_2 = 7, SLIPSTREAM = 8, ENGINE_POWER_3 = 9;
 		public int id;
 		public string name;
 		public int group;

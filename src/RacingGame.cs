@@ -539,5 +539,7 @@ public class RacingGame : Game
 	protected override void OnUpdateBefore()
 	{
 		base.OnUpdateBefore();
+		foreach (GroupAI group in groups)
+			group.Update( TimeSource.TotalTime );
 	}
 }

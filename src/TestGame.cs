@@ -45,7 +45,7 @@ public class TestGame : RacingGame
   protected void OnRaceLapChanged(VehicleRaceData sender) {
     ElbetiaUI ui = UI as ElbetiaUI;
     // Once the reward screen is showing, later lap events from any car are ignored.
-    if (ui.State == TestUIReward.Instance) return;
+    if (ui.State == RewardPage.Instance) return;
 
     // The lap display is capped at the race length, so the lap counted on crossing the finish
     // never shows as laps + 1.
@@ -438,9 +438,10 @@ public class TestGame : RacingGame
       }
     }
 
-    // This default holds only until the loop below finds the car whose index matches the player
-    // id.
-    PlayerVehicle = vehicles[0];
+    // pilotId is the vehicle's index (set below), so the player's car is vehicles[playerId]; the
+    // groups follow it.
+    int playerId = (FindObjectOfType(typeof(ElbetiaOffgame)) != null) ? ElbetiaOffgame.Instance.PlayerId : 0;
+    PlayerVehicle = vehicles[playerId];
     groups.Add(new GroupAI(playerVehicle));
     groups.Add(new GroupAI(playerVehicle));
     groups.Add(new GroupAI(playerVehicle));
@@ -449,7 +450,6 @@ public class TestGame : RacingGame
     groups[2].GroupDistance = 6.0f;
 
     int vehicleId = -1;
-    int playerId = (FindObjectOfType(typeof(ElbetiaOffgame)) != null) ? ElbetiaOffgame.Instance.PlayerId : 0;
     foreach (GameObject vehicle in vehicles) {
       vehicleId++;
       // pilotId is the vehicle's index in the vehicles list, and ResetVehicles later uses it to

@@ -1,0 +1,30 @@
+// A plain stand-in for the Unity engine: Component.
+namespace UnityEngine
+{
+	public class Component : Object
+	{
+		internal GameObject go;
+		internal bool awoken, started;
+
+		public GameObject gameObject { get { return go; } }
+		public Transform transform { get { return go.transform; } }
+		public Rigidbody rigidbody { get { return go.rigidbody; } }
+		public Renderer renderer { get { return go.renderer; } }
+		public Collider collider { get { return go.collider; } }
+		public Camera camera { get { return go.camera; } }
+
+		public Component GetComponent(System.Type type) { return go.GetComponent(type); }
+		public T GetComponent<T>() where T : Component { return go.GetComponent<T>(); }
+		public T[] GetComponents<T>() where T : Component { return go.GetComponents<T>(); }
+		public T GetComponentInChildren<T>() where T : Component { return go.GetComponentInChildren<T>(); }
+
+		public void SendMessage(string methodName) { go.SendMessage(methodName); }
+		public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
+		public void SendMessage(string methodName, SendMessageOptions options) { go.SendMessage(methodName, options); }
+		public void SendMessage(string methodName, object value, SendMessageOptions options) { go.SendMessage(methodName, value, options); }
+		public void SendMessageUpwards(string methodName, SendMessageOptions options) { go.SendMessageUpwards(methodName, options); }
+		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { go.SendMessageUpwards(methodName, value, options); }
+		public void BroadcastMessage(string methodName, object value, SendMessageOptions options) { go.BroadcastMessage(methodName, value, options); }
+	}
+
+}

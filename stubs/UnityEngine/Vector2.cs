@@ -1,0 +1,14 @@
+// A plain stand-in for the Unity engine: Vector2.
+namespace UnityEngine
+{
+	public struct Vector2
+	{
+		public float x, y;
+
+		public Vector2(float x, float y) { this.x = x; this.y = y; }
+
+		public static Vector2 zero { get { return new Vector2(0, 0); } }
+
+		public override string ToString() { return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y); }
+	}
+}
