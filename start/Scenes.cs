@@ -62,21 +62,23 @@ public static class Scenes
 		game.finishLine = "chl_finish1";
 		game.boxPosition = "level_transform_root/start_line/chl_finish2";
 		game.boxFinishLine = "chl_finish2";
-		game.laps = 6;
+		game.laps = 6;	// RacingGame sets it again from the vehicle data
 		game.autolinkEpsilon = Vector3.zero;
 		Transform root = level.transform;
 
-		// The start line across the main line, the pit lane's line beside it, and the grid's marker.
+		// The main line's tokens first, then the pit lane's.
+		Dictionary<string, Token.TokenDesc> descs = TokenDescs(game.tokensXml.text);
+		LayTokens(root, descs, mainLine, new Vector3(0.0f, -150.0f, 0.0f), 0.0f);
+		Transform[] pit = LayTokens(root, descs, pitLane, new Vector3(0.0f, -150.0f, 0.0f), 0.0f);
+
+		// The start line across the main line at the origin, the pit lane's line level with it on the
+		// lane's long straight, and the grid's marker.
 		Transform startLine = Child(Child(root, "level_transform_root").transform, "start_line").transform;
 		Child(startLine, "chl_finish1", typeof(CheckLine)).GetComponent<CheckLine>().width = 20.0f;
 		GameObject boxLine = Child(startLine, "chl_finish2", typeof(CheckLine));
-		boxLine.transform.position = new Vector3(200.0f * (1.0f - Mathf.Cos(30.0f * Mathf.Deg2Rad)), 0.0f, 0.0f);
+		boxLine.transform.position = new Vector3(pit[3].position.x, 0.0f, 0.0f);
 		boxLine.GetComponent<CheckLine>().width = 12.0f;
 		Child(startLine, "veh_chassis1");
-
-		Dictionary<string, Token.TokenDesc> descs = TokenDescs(game.tokensXml.text);
-		LayTokens(root, descs, mainLine, new Vector3(0.0f, -150.0f, 0.0f), 0.0f);
-		LayTokens(root, descs, pitLane, new Vector3(0.0f, -150.0f, 0.0f), 0.0f);
 
 		BoxCollider ground = Child(root, "ground", typeof(BoxCollider)).GetComponent<BoxCollider>();
 		ground.center = new Vector3(300.0f, -120.0f, -0.5f);
@@ -130,19 +132,22 @@ public static class Scenes
 	/// <summary>
 	/// Tokens named tok_prefix_n, laid end to end: each piece starts where the one before ended.
 	/// </summary>
-	static void LayTokens(Transform root, Dictionary<string, Token.TokenDesc> descs, string[] pieces, Vector3 position, float heading)
+	static Transform[] LayTokens(Transform root, Dictionary<string, Token.TokenDesc> descs, string[] pieces, Vector3 position, float heading)
 	{
-		foreach (string prefix in pieces)
+		Transform[] tokens = new Transform[pieces.Length];
+		for (int i = 0; i < pieces.Length; ++i)
 		{
-			GameObject token = Child(root, "tok_" + prefix + "_" + root.childCount, typeof(LevelObject), typeof(Token));
-			token.transform.position = position;
-			token.transform.rotation = Quaternion.AngleAxis(heading, MathUtils.Vector3Up);
+			GameObject token = Child(root, "tok_" + pieces[i] + "_" + root.childCount, typeof(LevelObject), typeof(Token));
+			tokens[i] = token.transform;
+			tokens[i].position = position;
+			tokens[i].rotation = Quaternion.AngleAxis(heading, MathUtils.Vector3Up);
 
 			Vector3 end, tangent;
-			descs[prefix].ToLocal(1.0f, 0.0f, out end, out tangent);
-			position = token.transform.TransformPoint(end);
+			descs[pieces[i]].ToLocal(1.0f, 0.0f, out end, out tangent);
+			position = tokens[i].TransformPoint(end);
 			heading += Mathf.Atan2(-tangent.x, tangent.y) * Mathf.Rad2Deg;
 		}
+		return tokens;
 	}
 
 	static void Prop(Transform root, string material, Vector3 position, Vector3 size)

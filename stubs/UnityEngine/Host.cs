@@ -49,6 +49,8 @@ namespace UnityEngine
 		// A fresh world: every object gone without messages, builders kept, time 0, fixed seed, prefs reloaded.
 		public static void Reset()
 		{
+			// The old world is torn down as a destroy does, so its singletons let go of it.
+			foreach (GameObject go in objects.ToArray()) if (!go.destroyed) DestroyNow(go);
 			foreach (GameObject go in objects) MarkDestroyed(go);
 			objects.Clear();
 			wwws.Clear();
