@@ -16,13 +16,18 @@ public static class Play
 	public static void Start(params string[] args)
 	{
 		Host.PrefsPath = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid().ToString("N") + ".txt");
-		Restart(args);
+		Load(args);
 	}
 
 	/// <summary>Quits (writing PlayerPrefs) and starts the program again on the same prefs.</summary>
 	public static void Restart(params string[] args)
 	{
 		PlayerPrefs.Save();
+		Load(args);
+	}
+
+	static void Load(string[] args)
+	{
 		Host.Reset();
 		Scenes.Start(args);
 		Host.Run(0.1f);
