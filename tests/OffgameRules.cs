@@ -28,7 +28,6 @@ public class OffgameRules
 	[Fact]
 	public void RaceEndGivesPointsByPlaceAndRanksThePlayerFirstOnEqualPoints()
 	{
-		Play.Start();
 		ElbetiaOffgame game = Level.Championship(0, true);
 		int[] order = { 11, 10, 9, 8, 7, 6, 5, 4, 3, 2, 1, 0 };
 		Finish(order);
@@ -44,7 +43,6 @@ public class OffgameRules
 	[Fact]
 	public void TeamSponsorPaysWhenEquippedOnceAvailableAndItsPlaceIsReached()
 	{
-		Play.Start();
 		ElbetiaOffgame game = Level.Championship(1, true);
 		// Western pays 10000 for 6th or better; locked, it only becomes available this race
 		game.GetTeamSponsor(2).available = false;
@@ -59,8 +57,8 @@ public class OffgameRules
 		Assert.Equal(0, game.PrevAvailableCash);
 		Assert.Equal(10000, game.AvailableCash);
 
-		// an upgrade is paid for at the race's end, before the prizes
-		game.EquipPowerUp(ElbetiaOffgame.PowerUp.ENGINE_POWER_3);
+		// an upgrade (the engine's, 8000) is paid for at the race's end, before the prizes
+		game.EquipPowerUp(9);
 		Assert.Equal(2000, game.AvailableCash);
 		Finish(4, 5, 0, 1, 3, 6, 2);
 		Assert.Equal(0, game.TeamSponsorCash);
@@ -71,7 +69,6 @@ public class OffgameRules
 	[Fact]
 	public void PersonalSponsorPaysForFinishingAheadOfTheFirstCarOfItsTeam()
 	{
-		Play.Start();
 		ElbetiaOffgame game = Level.Championship(1, true);
 		// Indemity's team is the player's own (Glory): only the teammate, pilot 3, counts
 		game.PlayerPilot.personalSponsor = 0;
@@ -93,7 +90,8 @@ public class OffgameRules
 		PlayerPrefs.SetInt("availableCash", 9000);
 		Play.Restart();
 		ElbetiaOffgame game = ElbetiaOffgame.Instance;
-		// grip, speed and robust tires (6000 each) are one group; coolant and fan (3000 each) stack
+		// grip, speed and robust tires (6000 each) are one group; gasoline (5000), coolant and fan
+		// (3000 each) stack
 		game.EquipPowerUp(2);
 		Assert.Equal(3000, game.AvailableCash);
 		Assert.True(game.CanAffordPowerUp(3));
@@ -101,7 +99,7 @@ public class OffgameRules
 		Assert.False(game.GetPowerUp(2).equipped);
 		Assert.Equal(3000, game.AvailableCash);
 
-		Assert.False(game.CanAffordPowerUp(ElbetiaOffgame.PowerUp.ENGINE_POWER_2));
+		Assert.False(game.CanAffordPowerUp(5));
 		game.EquipPowerUp(6);
 		Assert.Equal(0, game.AvailableCash);
 		Assert.False(game.CanAffordPowerUp(7));
@@ -170,7 +168,6 @@ public class OffgameRules
 	[Fact]
 	public void QualifyingPutsTheFastestAtTheFrontOfTheGrid()
 	{
-		Play.Start();
 		ElbetiaOffgame game = Level.Championship(0, true);
 		// going to qualify puts the player at the front and the others behind in turn from the next id
 		Host.Drawn go = Host.Screen.Find(d => d.Style == "GO");

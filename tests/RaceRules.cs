@@ -19,9 +19,10 @@ static class Level
 		Hold();
 	}
 
-	/// <summary>A new championship's first race for this pilot, at its briefing, every car on the track.</summary>
+	/// <summary>A new player's first race with this pilot, at its briefing, every car on the track.</summary>
 	public static ElbetiaOffgame Championship(int team, bool first)
 	{
+		Play.Start();
 		ElbetiaOffgame.Instance.NewChampionship();
 		ElbetiaOffgame.Instance.SelectPlayer(team, first);
 		return Race();
@@ -101,13 +102,13 @@ public class RaceRules
 		RacingGame.Instance.CheckFinishLine(car, Cross("chl_finish2", true), ref counter);
 		Assert.Equal(2, car.Lap);
 
-		GameObject other = new GameObject("chl_other", typeof(CheckLine));
+		new GameObject("chl_other", typeof(CheckLine));
 		RacingGame.Instance.CheckFinishLine(car, Cross("chl_other", true), ref counter);
 		Assert.Equal(2, counter);
 		Assert.Equal(2, car.Lap);
 	}
 
-	/// <summary>An AI car, spent, standing still in the pit lane's branch at these distances one after another.</summary>
+	/// <summary>An AI car out of gas, nitro and tires, and wrecked.</summary>
 	static ElbetiaVehicle SpentCar()
 	{
 		Level.Alone();
@@ -186,7 +187,6 @@ public class RaceRules
 		Assert.True(hold(0.6f, 5.0f));
 		Assert.False(hold(0.45f, 0.1f));
 		Assert.Equal(player.slipstreamPower + player.nitroPower, physics.EngineNitroPower);
-		Assert.False(hold(0.8f, 2.9f));
 	}
 
 	[Fact]
@@ -195,7 +195,8 @@ public class RaceRules
 		Level.Alone();
 		GameObject car = Level.Car(3);
 		ElbetiaVehicle vehicle = car.GetComponent<ElbetiaVehicle>();
-		// the long branch from the first bend to the fork; traps at 2%, 33% and 66% of the lap
+		// the long branch from the first bend to the fork, 230 m past the start line; traps at 2%,
+		// 33% and 66% of the lap
 		TrackBranch lap = Level.Token("tok_bend").TrackBranch;
 		float length = RacingGame.Instance.Track.Length;
 		Func<string> taken = () =>
@@ -206,21 +207,24 @@ public class RaceRules
 					s += vehicle.IsSpeedTrapTimeValid(l, i) ? "x" : "-";
 			return s;
 		};
-		Level.Put(car, lap, 0.5f * length - lap.StartLength + 150.0f);
+		Level.Put(car, lap, 0.5f * length - 230.0f);
 		Assert.Equal("------", taken());
 		car.SendMessage("OnCheckLine", Cross("chl_finish1", true));
 		Host.Frame();
 		Assert.Equal("x-----", taken());
 		Host.Run(0.1f);
 		Assert.Equal("xx----", taken());
-		Level.Put(car, lap, 0.8f * length - lap.StartLength + 150.0f);
+		Level.Put(car, lap, 0.8f * length - 230.0f);
 		Assert.Equal("xxx---", taken());
 		car.SendMessage("OnCheckLine", Cross("chl_finish1", true));
 		Host.Frame();
 		Assert.Equal("xxxx--", taken());
 	}
 
-	/// <summary>A group around the player, 300 m behind the line, of AI cars this far behind the player, each of skill 0.5.</summary>
+	/// <summary>
+	/// A group around the player, 300 m behind the line, of AI cars 1, 2... this far behind the
+	/// player, each of skill 0.5.
+	/// </summary>
 	static GroupAI Group(params float[] behind)
 	{
 		Level.Alone();

@@ -56,12 +56,13 @@ public class TrackRules
 		Assert.Equal(0.0f, hit.trasversal, 4);
 
 		// the box line, on the pit lane 26.8 m beside the start line: the level widens tokens to 4
-		// half-widths, so straight200 holds it too, and a search from there stops at it
+		// half-widths, so straight200 holds it too, and a search from there stops at it unless kept
+		// to the pit lane's branch
 		Vector3 box = new Vector3(26.8f, 0.0f, 0.0f);
 		Token pit = Level.Token("tok_pit120");
 		Assert.True(tokens.GetToken(box, Level.Token("tok_straight200"), out hit));
 		Assert.StartsWith("tok_straight200", hit.token.name);
-		Assert.True(tokens.GetToken(box, null, pit.TrackBranch, out hit));
+		Assert.True(tokens.GetToken(box, Level.Token("tok_straight200"), pit.TrackBranch, out hit));
 		Assert.Same(pit, hit.token);
 
 		Assert.False(tokens.GetToken(new Vector3(-200.0f, 0.0f, 0.0f), out hit));
