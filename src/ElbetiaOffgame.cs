@@ -1146,10 +1146,10 @@ public class ElbetiaOffgame : OffGame
 			Debug.Log("RESETTING ROTW DATA!!!");
 			
 			rotwPlayed[currentWeek] = false;
-			rotwAbsWeek[currentWeek] = absWeek;
 			rotwBestPlacement[currentWeek] = -1;
 			rotwBestLapTime[currentWeek] = -1.0f;
 		}
+		rotwAbsWeek[currentWeek] = absWeek;
 		
 		Debug.Log("currentWeek: " + currentWeek);
 		Debug.Log("next RotW: " + nextRotW);

@@ -163,6 +163,12 @@ public class OffgameRules
 		Play.Restart("beginDate=110628", "todayDate=110927");
 		Assert.False(ElbetiaOffgame.Instance.GetROTWPlayed(out placement, out lapTime));
 		Assert.Equal(-1, placement);
+		// a result earned in week 13 in a slot never played stays through a restart in that week
+		Play.Start("beginDate=110628", "todayDate=110927");
+		ElbetiaOffgame.Instance.SaveAll();
+		PlayerPrefs.SetInt("rotwPlayed1", 1);
+		Play.Restart("beginDate=110628", "todayDate=110927");
+		Assert.True(ElbetiaOffgame.Instance.GetROTWPlayed(out placement, out lapTime));
 	}
 
 	[Fact]
