@@ -448,6 +448,12 @@ public class TestGame : RacingGame
     groups[0].GroupDistance = 0.0f;
     groups[1].GroupDistance = 3.0f;
     groups[2].GroupDistance = 6.0f;
+    // The groups keep the AI within this race's skill range, the one RacingGame draws each skill from.
+    if (trackSkills != null && Singleton<OffGame>.IsValid) {
+      TrackSkill skills = trackSkills[difficulty - 1, ElbetiaOffgame.Instance.CurrentRace];
+      foreach (GroupAI group in groups)
+        group.Setup(skills.minSkill, skills.maxSkill, 1.0f, 0.05f, 0.125f, 0.3f);
+    }
 
     int vehicleId = -1;
     foreach (GameObject vehicle in vehicles) {

@@ -155,10 +155,15 @@ public class RaceJobs
 		Assert.Equal(1, Data.Lap);
 
 		bool finalLap = false;
+		RacingGame.TrackSkill skills = TestGame.Instance.TrackSkills[TestGame.Instance.Difficulty - 1, ElbetiaOffgame.Instance.CurrentRace];
 		for (int lap = 2; lap <= 7; lap++)
 		{
 			Drive(60f, () => Data.Lap == lap || Page != "RacingState");
 			finalLap |= seen.Contains("FINAL LAP");
+			// The AI keeps to the skill range of this race and difficulty.
+			foreach (GameObject car in RacingGame.Instance.Vehicles)
+				if (car != Car)
+					Assert.InRange(car.GetComponent<VehicleAI>().Skill, skills.minSkill, skills.maxSkill);
 			Assert.Equal(lap, Data.Lap);
 			if (lap == 7)
 				break;
