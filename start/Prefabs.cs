@@ -27,14 +27,14 @@ public static class Prefabs
 		GameObject car = new GameObject("car");
 		Transform root = car.transform;
 
-		GameObject chassis = Scenes.Child(root, "veh_chassis", typeof(LevelObject), typeof(Rigidbody), typeof(BoxCollider),
+		GameObject chassis = Scenes.Child(root, "veh_chassis", typeof(MovableLevelObject), typeof(Rigidbody), typeof(BoxCollider),
 			typeof(VehicleTrackData), typeof(VehicleRaceData), typeof(VehicleAI), typeof(VehiclePhysics),
 			typeof(VehicleSounds), typeof(VehicleFx), typeof(ElbetiaVehicle));
 		chassis.GetComponent<BoxCollider>().size = new Vector3(2.0f, 4.6f, 1.0f);
 
 		GameObject gfx = Body(root, "veh_gfx", new Vector3(2.0f, 4.6f, 1.0f), "car");
 		gfx.AddComponent<ChassisGraphics>();
-		gfx.AddComponent<LevelObject>();
+		gfx.AddComponent<MovableLevelObject>();
 		Body(gfx.transform, "veh_shadow", new Vector3(2.2f, 4.8f, 0.0f), "car_shadow");
 
 		string[] wheels = { "veh_wheel_fl", "veh_wheel_fr", "veh_wheel_bl", "veh_wheel_br" };
@@ -42,7 +42,7 @@ public static class Prefabs
 		{
 			GameObject wheel = Body(root, wheels[i], new Vector3(0.3f, 0.66f, 0.66f), "wheel");
 			wheel.AddComponent<WheelGraphics>().index = i;
-			wheel.AddComponent<LevelObject>();
+			wheel.AddComponent<MovableLevelObject>();
 		}
 		return car;
 	}

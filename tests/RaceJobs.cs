@@ -160,10 +160,13 @@ public class RaceJobs
 		{
 			Drive(60f, () => Data.Lap == lap || Page != "RacingState");
 			finalLap |= seen.Contains("FINAL LAP");
-			// The AI keeps to the skill range of this race and difficulty.
+			// Each car's bounds in the level follow it; the AI keeps to this race's skill range.
 			foreach (GameObject car in RacingGame.Instance.Vehicles)
+			{
+				Assert.True(car.GetComponent<LevelObject>().Bounds.Contains(car.transform.position));
 				if (car != Car)
 					Assert.InRange(car.GetComponent<VehicleAI>().Skill, skills.minSkill, skills.maxSkill);
+			}
 			Assert.Equal(lap, Data.Lap);
 			if (lap == 7)
 				break;
@@ -352,12 +355,21 @@ public class RaceJobs
 		Vector3 at = Car.transform.position;
 		Func<bool> moving = () => { Vector3 p = Car.transform.position; Host.Run(0.5f); return Car.transform.position != p; };
 		// P, Escape and the PAUSE button pause: the popup, the car stands still; P or PLAY go on.
+		// Its sounds are written to standard error as they play.
+		System.IO.TextWriter log = Console.Error;
+		System.IO.StringWriter sounds = new System.IO.StringWriter();
+		Console.SetError(sounds);
 		Host.Press(KeyCode.P);
 		Assert.True(Play.Shows("GAME PAUSED"));
 		Assert.False(moving());
 		Host.Press(KeyCode.P);
+		Console.SetError(log);
 		Assert.False(Play.Shows("GAME PAUSED"));
 		Assert.True(moving());
+		// The resume plays again only what loops (engines, music), no one-shot sound.
+		foreach (string line in sounds.ToString().Split('\n'))
+			if (line.StartsWith("sound:"))
+				Assert.True(line.EndsWith("engine") || line.EndsWith("music"), line);
 		Host.Press(KeyCode.Escape);
 		Assert.True(Play.Shows("GAME PAUSED"));
 		Tap("PLAY");

@@ -12,15 +12,17 @@ namespace UnityEngine
 		public float volume { get; set; } = 1f;
 		public float pitch { get; set; } = 1f;
 		public bool playOnAwake { get; set; } = true;
-		public bool isPlaying { get; private set; }
+		bool playing;
+		// A clip that does not loop is over once played.
+		public bool isPlaying { get { return playing && loop; } }
 
 		public void Play()
 		{
-			isPlaying = true;
+			playing = true;
 			System.Console.Error.WriteLine("sound: " + (clip != null ? clip.name : ""));
 		}
 
-		public void Stop() { isPlaying = false; }
-		public void Pause() { isPlaying = false; }
+		public void Stop() { playing = false; }
+		public void Pause() { playing = false; }
 	}
 }

@@ -15,8 +15,6 @@ namespace UnityEngine
 
 		public Component GetComponent(System.Type type) { return go.GetComponent(type); }
 		public T GetComponent<T>() where T : Component { return go.GetComponent<T>(); }
-		public T[] GetComponents<T>() where T : Component { return go.GetComponents<T>(); }
-		public T GetComponentInChildren<T>() where T : Component { return go.GetComponentInChildren<T>(); }
 
 		public void SendMessage(string methodName) { go.SendMessage(methodName); }
 		public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
@@ -24,7 +22,6 @@ namespace UnityEngine
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { go.SendMessage(methodName, value, options); }
 		public void SendMessageUpwards(string methodName, SendMessageOptions options) { go.SendMessageUpwards(methodName, options); }
 		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { go.SendMessageUpwards(methodName, value, options); }
-		public void BroadcastMessage(string methodName, object value, SendMessageOptions options) { go.BroadcastMessage(methodName, value, options); }
 	}
 
 }

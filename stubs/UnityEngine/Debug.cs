@@ -4,7 +4,6 @@ namespace UnityEngine
 	public sealed class Debug
 	{
 		public static void Log(object message) { System.Console.Error.WriteLine(message); }
-		public static void LogWarning(object message) { System.Console.Error.WriteLine("Warning: " + message); }
 		public static void LogError(object message) { System.Console.Error.WriteLine("Error: " + message); }
 	}
 }

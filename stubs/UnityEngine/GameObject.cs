@@ -65,29 +65,6 @@ namespace UnityEngine
 
 		public T GetComponent<T>() where T : Component { return (T)GetComponent(typeof(T)); }
 
-		public T[] GetComponents<T>() where T : Component
-		{
-			List<T> list = new List<T>();
-			foreach (Component c in components)
-				if (c is T) list.Add((T)c);
-			return list.ToArray();
-		}
-
-		public T GetComponentInChildren<T>() where T : Component
-		{
-			if (activeFlag)
-			{
-				T c = GetComponent<T>();
-				if (c != null) return c;
-			}
-			foreach (Transform child in transform.children)
-			{
-				T c = child.gameObject.GetComponentInChildren<T>();
-				if (c != null) return c;
-			}
-			return null;
-		}
-
 		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
@@ -103,13 +80,6 @@ namespace UnityEngine
 		{
 			List<GameObject> list = new List<GameObject>();
 			for (Transform t = transform; t != null; t = t.parent) list.Add(t.gameObject);
-			Host.Message(list, methodName, value, options);
-		}
-
-		public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
-		{
-			List<GameObject> list = new List<GameObject>();
-			Host.Collect(this, list);
 			Host.Message(list, methodName, value, options);
 		}
 	}

@@ -40,7 +40,7 @@ namespace UnityEngine
 		static List<Drawn> drawing;
 		static Vector2? click, typedAt;
 		static string typed;
-		static HashSet<KeyCode> pendingDown = new HashSet<KeyCode>(), pendingUp = new HashSet<KeyCode>(), releaseAfter = new HashSet<KeyCode>();
+		static HashSet<KeyCode> pendingDown = new HashSet<KeyCode>(), releaseAfter = new HashSet<KeyCode>();
 		static HashSet<Tuple<Collider, Collider>> touching = new HashSet<Tuple<Collider, Collider>>();
 		static Dictionary<Tuple<Type, string, int>, MethodInfo> methods = new Dictionary<Tuple<Type, string, int>, MethodInfo>();
 
@@ -62,13 +62,13 @@ namespace UnityEngine
 			inFrame = false;
 			fixedAcc = 0;
 			Time.frameDelta = 0;
-			Time.frameTime = Time.fixedTime = Time.realTime = 0;
+			Time.frameTime = Time.fixedTime = 0;
 			Time.inFixed = false;
 			Time.timeScale = 1f;
 			Time.fixedDeltaTime = 0.02f;
 			Random.Reseed();
-			Input.held.Clear(); Input.down.Clear(); Input.up.Clear();
-			pendingDown.Clear(); pendingUp.Clear(); releaseAfter.Clear();
+			Input.held.Clear(); Input.down.Clear();
+			pendingDown.Clear(); releaseAfter.Clear();
 			click = typedAt = null;
 			typed = null;
 			drawing = null;
@@ -218,12 +218,6 @@ namespace UnityEngine
 			if (LevelBuilder != null) MakeLive(Build(() => LevelBuilder(name), false));
 		}
 
-		internal static void Collect(GameObject go, List<GameObject> list)
-		{
-			list.Add(go);
-			foreach (Transform c in go.transform.children) Collect(c.gameObject, list);
-		}
-
 		// The world-space box around a local box.
 		internal static Bounds WorldBounds(Transform t, Bounds local)
 		{
@@ -364,11 +358,10 @@ namespace UnityEngine
 		{
 			inFrame = true;
 			drawing = new List<Drawn>();
-			Input.down = pendingDown; Input.up = pendingUp;
-			pendingDown = new HashSet<KeyCode>(); pendingUp = new HashSet<KeyCode>();
+			Input.down = pendingDown;
+			pendingDown = new HashSet<KeyCode>();
 			Time.frameDelta = Time.timeScale / 60f;
 			Time.frameTime += Time.frameDelta;
-			Time.realTime += 1f / 60f;
 			foreach (WWW w in wwws) w.done = Math.Min(1f, w.done + 0.25f);
 			wwws.RemoveAll(w => w.isDone);
 
@@ -398,9 +391,9 @@ namespace UnityEngine
 				pendingLevel = null;
 				LoadLevel(level);
 			}
-			foreach (KeyCode k in releaseAfter) { Input.held.Remove(k); pendingUp.Add(k); }
+			foreach (KeyCode k in releaseAfter) Input.held.Remove(k);
 			releaseAfter.Clear();
-			Input.down.Clear(); Input.up.Clear();
+			Input.down.Clear();
 			click = typedAt = null;
 			typed = null;
 			Screen = drawing.OrderByDescending(d => d.depth).ToList();
@@ -514,7 +507,7 @@ namespace UnityEngine
 		public static void Release(params KeyCode[] keys)
 		{
 			foreach (KeyCode k in keys)
-				if (Input.held.Remove(k)) pendingUp.Add(k);
+				Input.held.Remove(k);
 		}
 
 		// Key down for one frame (runs it); it comes up in the next frame.

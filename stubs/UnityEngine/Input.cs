@@ -5,11 +5,10 @@ namespace UnityEngine
 {
 	public sealed class Input
 	{
-		internal static HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+		internal static HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
 
 		public static bool GetKey(KeyCode key) { return held.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
 
 		// "Vertical" follows the up and down arrows, "Horizontal" the right and left arrows.
 		public static float GetAxis(string axisName)

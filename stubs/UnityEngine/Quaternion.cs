@@ -25,34 +25,6 @@ namespace UnityEngine
 
 		public static Quaternion Euler(Vector3 e) { return Euler(e.x, e.y, e.z); }
 
-		public Vector3 eulerAngles
-		{
-			get
-			{
-				Vector3 c0 = this * Vector3.right, c1 = this * Vector3.up, c2 = this * Vector3.forward;
-				float sx = Mathf.Clamp(-c2.y, -1f, 1f), ex, ey, ez;
-				ex = (float)Math.Asin(sx);
-				if (Math.Abs(sx) < 0.9999f)
-				{
-					ey = (float)Math.Atan2(c2.x, c2.z);
-					ez = (float)Math.Atan2(c0.y, c1.y);
-				}
-				else
-				{
-					ey = (float)Math.Atan2(-c0.z, c0.x);
-					ez = 0;
-				}
-				return new Vector3(Deg(ex), Deg(ey), Deg(ez));
-			}
-			set { this = Euler(value); }
-		}
-
-		static float Deg(float rad)
-		{
-			float d = rad * Mathf.Rad2Deg % 360f;
-			return d < 0 ? d + 360f : d;
-		}
-
 		public static Quaternion FromToRotation(Vector3 from, Vector3 to)
 		{
 			Vector3 axis = Vector3.Cross(from, to);
@@ -102,25 +74,6 @@ namespace UnityEngine
 		}
 
 		public static Quaternion Inverse(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
-
-		public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
-
-		public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-		{
-			t = Mathf.Clamp01(t);
-			float d = Dot(a, b);
-			if (d < 0) { d = -d; b = new Quaternion(-b.x, -b.y, -b.z, -b.w); }
-			float wa = 1 - t, wb = t;
-			if (d < 0.9995f)
-			{
-				float th = (float)Math.Acos(d), s = (float)Math.Sin(th);
-				wa = (float)Math.Sin(wa * th) / s;
-				wb = (float)Math.Sin(wb * th) / s;
-			}
-			Quaternion q = new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
-			float n = (float)Math.Sqrt(Dot(q, q));
-			return new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
-		}
 
 		public static Quaternion operator *(Quaternion a, Quaternion b)
 		{

@@ -4,7 +4,7 @@ namespace UnityEngine
 	public sealed class Time
 	{
 		internal static float frameDelta;
-		internal static double frameTime, fixedTime, realTime;
+		internal static double frameTime, fixedTime;
 		internal static bool inFixed;
 
 		// In FixedUpdate these give the fixed step and its time, as in Unity.
@@ -12,6 +12,5 @@ namespace UnityEngine
 		public static float time { get { return (float)(inFixed ? fixedTime : frameTime); } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float timeScale { get; set; } = 1f;
-		public static float realtimeSinceStartup { get { return (float)realTime; } }
 	}
 }

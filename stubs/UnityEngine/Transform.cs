@@ -1,10 +1,9 @@
 // A plain stand-in for the Unity engine: Transform (local position, rotation and scale under a parent).
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal Transform parentT;
 		internal List<Transform> children = new List<Transform>();
@@ -30,8 +29,6 @@ namespace UnityEngine
 		}
 
 		public int childCount { get { return children.Count; } }
-		public Transform GetChild(int index) { return children[index]; }
-		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 
 		public Vector3 position
 		{
@@ -43,12 +40,6 @@ namespace UnityEngine
 		{
 			get { return parentT == null ? localRotation : parentT.rotation * localRotation; }
 			set { localRotation = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value; }
-		}
-
-		public Vector3 eulerAngles
-		{
-			get { return rotation.eulerAngles; }
-			set { rotation = Quaternion.Euler(value); }
 		}
 
 		public Vector3 right { get { return rotation * Vector3.right; } }
