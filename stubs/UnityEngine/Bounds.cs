@@ -9,7 +9,6 @@ namespace UnityEngine
 
 		public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
 
-		public Vector3 size { get { return extents * 2f; } set { extents = value * 0.5f; } }
 		public Vector3 min { get { return center - extents; } }
 		public Vector3 max { get { return center + extents; } }
 
@@ -30,12 +29,6 @@ namespace UnityEngine
 			Vector3 a = min, b = max;
 			SetMinMax(new Vector3(Math.Min(a.x, p.x), Math.Min(a.y, p.y), Math.Min(a.z, p.z)),
 				new Vector3(Math.Max(b.x, p.x), Math.Max(b.y, p.y), Math.Max(b.z, p.z)));
-		}
-
-		public void Encapsulate(Bounds o)
-		{
-			Encapsulate(o.min);
-			Encapsulate(o.max);
 		}
 
 		public void SetMinMax(Vector3 min, Vector3 max)

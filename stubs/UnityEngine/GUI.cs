@@ -48,7 +48,6 @@ namespace UnityEngine
 			return Host.TakeClick(position);
 		}
 
-		public static string TextField(Rect position, string text) { return TextField(position, text, -1, "textfield"); }
 
 		// Gives the text typed into it (at most maxLength characters), else the text it was given.
 		public static string TextField(Rect position, string text, int maxLength, GUIStyle style)

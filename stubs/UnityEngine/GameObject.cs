@@ -10,8 +10,6 @@ namespace UnityEngine
 		internal bool live, keepOnLoad, activeFlag = true;
 		internal Func<GameObject> builder;
 
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string name, params Type[] components)
 		{
 			this.name = name;
@@ -65,7 +63,6 @@ namespace UnityEngine
 
 		public T GetComponent<T>() where T : Component { return (T)GetComponent(typeof(T)); }
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 

@@ -33,7 +33,6 @@ namespace UnityEngine
 		internal static List<WWW> wwws = new List<WWW>();
 		static Dictionary<string, Func<GameObject>> prefabs = new Dictionary<string, Func<GameObject>>();
 		static List<GameObject> created;
-		static List<Object> destroyLater = new List<Object>();
 		static string pendingLevel;
 		static bool inFrame;
 		static double fixedAcc;
@@ -54,7 +53,6 @@ namespace UnityEngine
 			foreach (GameObject go in objects) MarkDestroyed(go);
 			objects.Clear();
 			wwws.Clear();
-			destroyLater.Clear();
 			touching.Clear();
 			Resources.loaded.Clear();
 			created = null;
@@ -170,12 +168,6 @@ namespace UnityEngine
 			}
 			foreach (Transform child in ot.children) Copy(child.gameObject, t);
 			return g;
-		}
-
-		internal static void DestroyLater(Object obj)
-		{
-			if (inFrame) destroyLater.Add(obj);
-			else DestroyNow(obj);
 		}
 
 		// OnDisable and OnDestroy to the object's components, then its children's.
@@ -382,8 +374,6 @@ namespace UnityEngine
 			// No OnRenderImage: SystemInfo.supportsImageEffects is false.
 			Call("OnGUI");
 
-			foreach (Object o in destroyLater.ToArray()) DestroyNow(o);
-			destroyLater.Clear();
 			inFrame = false;
 			if (pendingLevel != null)
 			{
@@ -435,21 +425,21 @@ namespace UnityEngine
 					Tuple<Collider, Collider> pair = Tuple.Create(cols[i], cols[j]);
 					now.Add(pair);
 					if (touching.Contains(pair)) continue;
-					Contact(cols[i], a, bounds[i], cols[j], b, bounds[j], "OnCollisionEnter");
-					Contact(cols[j], b, bounds[j], cols[i], a, bounds[i], "OnCollisionEnter");
+					Contact(cols[i], a, bounds[i], b, bounds[j], "OnCollisionEnter");
+					Contact(cols[j], b, bounds[j], a, bounds[i], "OnCollisionEnter");
 				}
 			foreach (Tuple<Collider, Collider> pair in touching)
 			{
 				if (now.Contains(pair)) continue;
-				Exit(pair.Item1, pair.Item2);
-				Exit(pair.Item2, pair.Item1);
+				Exit(pair.Item1);
+				Exit(pair.Item2);
 			}
 			touching = now;
 		}
 
 		// One contact at the middle of the overlap; its normal points from the other collider to this one
 		// along the axis of least overlap.
-		static void Contact(Collider self, Rigidbody body, Bounds bs, Collider other, Rigidbody otherBody, Bounds bo, string message)
+		static void Contact(Collider self, Rigidbody body, Bounds bs, Rigidbody otherBody, Bounds bo, string message)
 		{
 			Vector3 lo = new Vector3(Math.Max(bs.min.x, bo.min.x), Math.Max(bs.min.y, bo.min.y), Math.Max(bs.min.z, bo.min.z));
 			Vector3 hi = new Vector3(Math.Min(bs.max.x, bo.max.x), Math.Min(bs.max.y, bo.max.y), Math.Min(bs.max.z, bo.max.z));
@@ -457,16 +447,16 @@ namespace UnityEngine
 			if (ov.x <= ov.y && ov.x <= ov.z) n = new Vector3(d.x < 0 ? -1 : 1, 0, 0);
 			else if (ov.y <= ov.z) n = new Vector3(0, d.y < 0 ? -1 : 1, 0);
 			else n = new Vector3(0, 0, d.z < 0 ? -1 : 1);
-			Collision c = new Collision { other = other };
+			Collision c = new Collision();
 			c.contactArray = new ContactPoint[] { new ContactPoint { p = (lo + hi) * 0.5f, n = n } };
 			c.relVelocity = (otherBody != null ? otherBody.velocity : Vector3.zero) - (body != null ? body.velocity : Vector3.zero);
 			Deliver(self, body, message, c);
 		}
 
-		static void Exit(Collider self, Collider other)
+		static void Exit(Collider self)
 		{
 			if (self.destroyed) return;
-			Deliver(self, self.attachedRigidbody, "OnCollisionExit", new Collision { other = other, contactArray = new ContactPoint[0] });
+			Deliver(self, self.attachedRigidbody, "OnCollisionExit", new Collision { contactArray = new ContactPoint[0] });
 		}
 
 		static void Deliver(Collider self, Rigidbody body, string message, Collision c)

@@ -55,9 +55,6 @@ namespace UnityEngine
 			return Host.Clone((GameObject)original, position, rotation, true);
 		}
 
-		// Takes effect at the end of the frame.
-		public static void Destroy(Object obj) { Host.DestroyLater(obj); }
-
 		public static void DestroyImmediate(Object obj) { Host.DestroyNow(obj); }
 
 		public static void DontDestroyOnLoad(Object target)

@@ -50,11 +50,9 @@ namespace UnityEngine
 
 	public class Collision
 	{
-		internal Collider other;
 		internal ContactPoint[] contactArray;
 		internal Vector3 relVelocity;
 
-		public Collider collider { get { return other; } }
 		public ContactPoint[] contacts { get { return contactArray; } }
 		public Vector3 relativeVelocity { get { return relVelocity; } }
 	}

@@ -23,8 +23,6 @@ namespace UnityEngine
 			return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
 		}
 
-		public static Quaternion Euler(Vector3 e) { return Euler(e.x, e.y, e.z); }
-
 		public static Quaternion FromToRotation(Vector3 from, Vector3 to)
 		{
 			Vector3 axis = Vector3.Cross(from, to);
@@ -48,7 +46,6 @@ namespace UnityEngine
 			return FromAxes(r, Vector3.Cross(f, r), f);
 		}
 
-		public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
 
 		// The rotation whose matrix has the columns r, u, f.
 		internal static Quaternion FromAxes(Vector3 r, Vector3 u, Vector3 f)

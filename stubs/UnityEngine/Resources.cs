@@ -56,7 +56,6 @@ namespace UnityEngine
 		public string url { get; private set; }
 		public float progress { get { return done; } }
 		public bool isDone { get { return done >= 1f; } }
-		public string error { get { return null; } }
 
 		public AssetBundle assetBundle
 		{
