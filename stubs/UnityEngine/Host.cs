@@ -222,13 +222,14 @@ namespace UnityEngine
 			return new Bounds(m.MultiplyPoint3x4(local.center), w * 2f);
 		}
 
-		internal static List<Collider> Colliders()
+		// The components of type T on the live, active objects.
+		internal static List<T> Live<T>() where T : Component
 		{
-			List<Collider> list = new List<Collider>();
+			List<T> list = new List<T>();
 			foreach (GameObject go in objects)
 				if (!go.destroyed && go.active)
 					foreach (Component c in go.components)
-						if (c is Collider) list.Add((Collider)c);
+						if (c is T) list.Add((T)c);
 			return list;
 		}
 
@@ -308,21 +309,11 @@ namespace UnityEngine
 				if (!c.destroyed && c.awoken && Enabled(c)) Send(c, "OnDisable");
 		}
 
-		static List<MonoBehaviour> Behaviours()
-		{
-			List<MonoBehaviour> list = new List<MonoBehaviour>();
-			foreach (GameObject go in objects)
-				if (!go.destroyed && go.active)
-					foreach (Component c in go.components)
-						if (c is MonoBehaviour) list.Add((MonoBehaviour)c);
-			return list;
-		}
-
 		static bool Runs(MonoBehaviour b) { return !b.destroyed && b.go.active && b.enabled; }
 
 		static void Starts()
 		{
-			foreach (MonoBehaviour b in Behaviours())
+			foreach (MonoBehaviour b in Live<MonoBehaviour>())
 				if (b.awoken && !b.started && Runs(b))
 				{
 					b.started = true;
@@ -333,7 +324,7 @@ namespace UnityEngine
 		// Each script's OnGUI starts with GUI.matrix identity and GUI.depth 0.
 		static void Call(string name)
 		{
-			foreach (MonoBehaviour b in Behaviours())
+			foreach (MonoBehaviour b in Live<MonoBehaviour>())
 				if (b.started && Runs(b))
 				{
 					if (name == "OnGUI") { GUI.matrix = Matrix4x4.identity; GUI.depth = 0; }
@@ -411,7 +402,7 @@ namespace UnityEngine
 				if (w.sqrMagnitude > 0) t.rotation = Quaternion.AngleAxis(w.magnitude * dt * Mathf.Rad2Deg, w) * t.rotation;
 			}
 
-			List<Collider> cols = Colliders();
+			List<Collider> cols = Live<Collider>();
 			Rigidbody[] bodies = new Rigidbody[cols.Count];
 			Bounds[] bounds = new Bounds[cols.Count];
 			for (int i = 0; i < cols.Count; i++) { bodies[i] = cols[i].attachedRigidbody; bounds[i] = cols[i].bounds; }

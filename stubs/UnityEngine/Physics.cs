@@ -77,7 +77,7 @@ namespace UnityEngine
 		{
 			List<RaycastHit> hits = new List<RaycastHit>();
 			Vector3 dir = direction.normalized;
-			foreach (Collider c in Host.Colliders())
+			foreach (Collider c in Host.Live<Collider>())
 			{
 				if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
 				Bounds b = c.bounds;
