@@ -52,8 +52,11 @@ public class MovableLevelObject : LevelObject
 			Bounds = new Bounds( _transform.position, Vector3.zero );
 		}
 
+		if( motionBlur == null || !motionBlur.enabled )
+			return;
+
 		MeshFilter filter = GetComponent<MeshFilter>();
-		if( motionBlur != null && motionBlur.enabled && filter != null )
+		if( filter != null )
 			motionBlur.AddDynamicMesh( this, filter.mesh );
 	}
 }
