@@ -323,6 +323,10 @@ public class ElbetiaOffgame : OffGame
 		{
 			// During the special race the championship player keeps its sponsors and ids. Only the
 			// player flag moves, and EndRaceOfTheWeek restores it.
+			if (rotwPlayerId > -1)
+			{
+				pilots[rotwPlayerId].isPlayer = false;
+			}
 			rotwPlayerId = teamId * 2 + (firstPilot ? 0 : 1);
 			if (playerId > -1)
 			{
@@ -381,6 +385,7 @@ public class ElbetiaOffgame : OffGame
 				pilot.name = pilotNames[cur++];
 			}
 		}
+		pilots[playerId].isPlayer = true;
 		
 		levelLoader.Load(levels[levelId]);
 		ui.State = LoadingPage.Instance;
@@ -622,8 +627,8 @@ public class ElbetiaOffgame : OffGame
 				continue;
 			}
 
-			pilot.personalSponsor = UnityEngine.Random.Range(0, 5);
-			pilot.teamSponsor = UnityEngine.Random.Range(0, 5);
+			pilot.personalSponsor = UnityEngine.Random.Range(0, NumPersonalSponsors);
+			pilot.teamSponsor = UnityEngine.Random.Range(0, NumTeamSponsors);
 		}
 	}
 	

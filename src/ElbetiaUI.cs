@@ -392,9 +392,9 @@ public class ElbetiaUI : UI {
 		messagePopup.AddOverlay( warningOverlay );
 		messagePopup.AddGUIText( "text", new Rect( 191, 128, 405, 20 ), string.Empty, skin.GetStyle("PopupLabel") );
 		
-		messagePopup = holder.CreatePopup( "popup_warning" );
-		messagePopup.AddOverlay( warningOverlayB );
-		messagePopup.AddGUIText( "text", new Rect( 191, 328, 405, 20 ), string.Empty, skin.GetStyle("PopupLabel") );
+		warningPopup = holder.CreatePopup( "popup_warning" );
+		warningPopup.AddOverlay( warningOverlayB );
+		warningPopup.AddGUIText( "text", new Rect( 191, 328, 405, 20 ), string.Empty, skin.GetStyle("PopupLabel") );
 	}
 	
 	public Overlay SmallLogos{
@@ -599,11 +599,10 @@ public class ElbetiaUI : UI {
 		// 8) turn on the damage warning frame, the label and the pit-stop message.
 		int fill = Mathf.FloorToInt( damage * 8 );
 		if( damageBars != fill ){
-			// The sound choice uses the previous step count, not the new one, so it depends on the
-			// step being left.
-			if( damageBars == 7 ){
+			// The crash radio plays on reaching step 7 or 8.
+			if( fill == 7 ){
 				Singleton<SoundsManager>.Instance.PlaySuond( TestGame.Instance.sndRadioCrash );
-			}else if( damageBars == 8 ){
+			}else if( fill == 8 ){
 				Singleton<SoundsManager>.Instance.PlaySuond( TestGame.Instance.sndRadioCrash );
 			}
 			damageBars = fill;
@@ -961,7 +960,7 @@ public class ElbetiaUI : UI {
 				VehicleTrackData trackData = vehicleRaceData.gameObject.GetComponent<VehicleTrackData>();
 				// A negative dot product of the track tangent and the car's forward direction
 				// means the car is facing backwards along the track.
-				showWrongWay = trackData != null 
+				showWrongWay = trackData != null && physics != null
 								? Vector3.Dot( trackData.TokenTangent, physics.ForwardVector ) < 0 
 								: false;
 				
@@ -980,7 +979,7 @@ public class ElbetiaUI : UI {
 			vehiclesByPos = TestGame.Instance.VehiclesManager.VehiclesByPosition;
 		}
 		
-		if( 0 == vehiclesByPos.Length ) return;
+		if( null == vehiclesByPos || 0 == vehiclesByPos.Length ) return;
 		
 		// Gaps are measured against the player's trap time. playerPos is 1-based, which is why the
 		// index uses -1.

@@ -119,8 +119,8 @@ public class FSMotionBlur : MonoBehaviour {
 
 				foreach(KeyValuePair<MovableLevelObject, Mesh> kp in meshes)
 				{
-					meshMaterial.SetMatrix("_WVP", proj * (kp.Key.transform.localToWorldMatrix * view) );
-					meshMaterial.SetMatrix("_PrevWVP", proj * (kp.Key.PrevLocalToWorld * prevView) );
+					meshMaterial.SetMatrix("_WVP", proj * (view * kp.Key.transform.localToWorldMatrix) );
+					meshMaterial.SetMatrix("_PrevWVP", proj * (prevView * kp.Key.PrevLocalToWorld) );
 					Graphics.DrawMeshNow(kp.Value, Matrix4x4.identity);
 				}
 			}

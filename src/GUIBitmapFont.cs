@@ -196,6 +196,10 @@ public class BitmapFontText
 		int i = 0;
 		foreach ( char c in text )
 		{
+			// A character the font lacks is skipped.
+			if ( !font.HasCharacter( c ) )
+				continue;
+
 			if ( i >= overlays.Count )
 			{
 				Overlay overlay = font.DrawCharacter( c, color, ref rect );
@@ -207,7 +211,12 @@ public class BitmapFontText
 			else
 			{
 				Overlay overlay = overlays[i];
-				font.DrawCharacter( overlay, c, color, ref rect );
+				if ( null == font.DrawCharacter( overlay, c, color, ref rect ) )
+				{
+					// The glyph is in another batch: a new overlay there replaces this one.
+					overlay.Destroy();
+					overlay = overlays[i] = font.DrawCharacter( c, color, ref rect );
+				}
 				overlay.Visibility = visible;
 			}
 

@@ -81,9 +81,9 @@ public class GroupAI
 		if ( dt < deltaTime )
 			return;
 
-		// With deltaTime 0.3, a run at t=1.0 with dt 0.35 sets timestamp to 1.25, so the next run
-		// needs t ≥ 1.55.
-		timestamp = t + 2.0f * deltaTime - dt;
+		// With deltaTime 0.3, a run at t=1.0 with dt 0.35 sets timestamp to 0.95, so the next run
+		// needs t ≥ 1.25.
+		timestamp = t + deltaTime - dt;
 
 		float playerPos = player.RaceTrackPosition;
 
@@ -94,8 +94,8 @@ public class GroupAI
 		{
 			i++;
 
-			// The random part is not scaled by deltaSkill: at 0.05, drift lies in [0.045, 0.245].
-			float drift = ( deltaSkill * 0.9f + UnityEngine.Random.value * 0.2f );
+			// At deltaSkill 0.05, drift lies in [0.045, 0.055].
+			float drift = deltaSkill * ( 0.9f + UnityEngine.Random.value * 0.2f );
 
 			float skill = v.Key.Skill;
 

@@ -59,9 +59,7 @@ class RacingState : UI.StateType
 				else
 					RacingGame.Instance.DisableVehicle(obj);
 
-			// This block uses ElbetiaOffgame without the IsValid check that guards the other
-			// offgame calls.
-			if (ElbetiaOffgame.Instance.CurrentRace == 0)
+			if (Singleton<OffGame>.IsValid && ElbetiaOffgame.Instance.CurrentRace == 0)
 				ElbetiaOffgame.Instance.ResetPilotTextures();
 		}
 		else
@@ -188,9 +186,12 @@ class RacingState : UI.StateType
 		}
 		ui.HideInGame();
 
-		if (Singleton<SoundsManager>.Instance.MusicActive)
-			ElbetiaOffgame.Instance.sndMusic.Play();
-		// Restores the volume captured on entry, undoing the fade-out applied in OnExec.
-		ElbetiaOffgame.Instance.sndMusic.volume = musicVolume;
+		if (Singleton<OffGame>.IsValid)
+		{
+			if (Singleton<SoundsManager>.Instance.MusicActive)
+				ElbetiaOffgame.Instance.sndMusic.Play();
+			// Restores the volume captured on entry, undoing the fade-out applied in OnExec.
+			ElbetiaOffgame.Instance.sndMusic.volume = musicVolume;
+		}
 	}
 }

@@ -100,8 +100,8 @@ public class VehicleFx : MonoBehaviour
 				
 				ParticleEmitter emitter = sparkleParticles.GetComponent<ParticleEmitter>();
 				emitter.worldVelocity = lastContactNormal * 1.5f - velocity.normalized * 2.25f + new Vector3(0,0,1.5f);
-				// Sparks are only ever switched off here. They stop when the car is nearly still,
-				// or 0.25 s after the last collision exit.
+				// Sparks are switched off here. They stop when the car is nearly still, or 0.25 s
+				// after the last collision exit.
 				if(emitter.emit)
 				{
 					if(velocity.magnitude < 0.2f)
@@ -213,6 +213,12 @@ public class VehicleFx : MonoBehaviour
 				DestroyImmediate(damageParticles);
 				damageParticles = null;
 			}
+
+			if(null != sparkleParticles)
+			{
+				DestroyImmediate(sparkleParticles);
+				sparkleParticles = null;
+			}
 		}
 	}
 	
@@ -243,6 +249,11 @@ public class VehicleFx : MonoBehaviour
 		lastLocalCollisionPoint /= (float)collision.contacts.Length;
 		lastLocalCollisionPoint = vehiclePhysics.WorldToVehicle(collision.contacts[0].point);
 		lastContactNormal.Normalize();
+		// While in contact there is no timeout: OnCollisionExit stamps the time it ends.
+		lastContactTime = float.MaxValue;
+		// The sparks are created by the first Update that finds the race data notifying.
+		if(null == sparkleParticles)
+			return;
 		
 		ParticleEmitter emitter = sparkleParticles.GetComponent<ParticleEmitter>();
 		if(!emitter.emit)

@@ -511,5 +511,15 @@ public class MenuJobs
 		text.Destroy();
 		Host.Run(0.1f);
 		Assert.False(Image(200, 60, 11, 16));
+
+		// A character the font lacks is skipped; a glyph of another batch takes an overlay there.
+		font.AddCharacter('C', 0, 9, Game.UI.GetBatch("offgame_3"), new Rect(0, 0, 9, 16));
+		text.Text = "A?C";
+		Host.Run(0.1f);
+		Assert.True(Image(198, 60, 14, 16) && Image(210, 60, 9, 16), Host.ScreenText());
+		text.Text = "CA";
+		Host.Run(0.1f);
+		Assert.True(Image(200, 60, 9, 16) && Image(207, 60, 14, 16), Host.ScreenText());
+		Assert.False(Image(198, 60, 14, 16) || Image(210, 60, 9, 16));
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -169,6 +170,22 @@ public class OffgameRules
 		PlayerPrefs.SetInt("rotwPlayed1", 1);
 		Play.Restart("beginDate=110628", "todayDate=110927");
 		Assert.True(ElbetiaOffgame.Instance.GetROTWPlayed(out placement, out lapTime));
+	}
+
+	[Fact]
+	public void RaceOfTheWeekFlagsOnlyTheLastPilotChosenAndHandsTheFlagBackAfter()
+	{
+		Play.Start();
+		ElbetiaOffgame game = ElbetiaOffgame.Instance;
+		game.NewChampionship();
+		game.SelectPlayer(0, true);
+		Func<int[]> players = () => Enumerable.Range(0, ElbetiaOffgame.NumPilots).Where(id => game.GetPilot(id).isPlayer).ToArray();
+		game.BeginRaceOfTheWeek();
+		game.SelectPlayer(1, true);
+		game.SelectPlayer(2, false);
+		Assert.Equal(new[] { 5 }, players());
+		game.EndRaceOfTheWeek();
+		Assert.Equal(new[] { 0 }, players());
 	}
 
 	[Fact]

@@ -243,6 +243,27 @@ public class RaceRules
 		return group;
 	}
 
+	[Fact]
+	public void SparksFlyWhileTheCarScrapesAnotherAndStopAfterIt()
+	{
+		ElbetiaOffgame game = Level.Championship(0, true);
+		GameObject car = Level.Car(game.PlayerId);
+		ParticleEmitter sparks = Array.Find((ParticleEmitter[])Object.FindObjectsOfType(typeof(ParticleEmitter)), e => e.name.StartsWith("Sparkle"));
+		Level.Behind(Level.Car(1), 0.0f);
+		Level.Behind(car, 10.0f);
+		car.rigidbody.isKinematic = false;
+		car.rigidbody.velocity = new Vector3(0.0f, 5.0f, 0.0f);
+		// the car runs through the one held ahead of it: sparks from the first touch for as long as they touch
+		for (int i = 0; i < 120 && !sparks.emit; ++i)
+			Host.Frame();
+		Assert.True(sparks.emit);
+		Host.Run(0.4f);
+		Assert.True(sparks.emit);
+		// and off 0.25 s after
+		Host.Run(0.8f);
+		Assert.False(sparks.emit);
+	}
+
 	static float Skill(int car)
 	{
 		return Level.Car(car).GetComponent<VehicleAI>().Skill;
@@ -252,12 +273,12 @@ public class RaceRules
 	public void GroupSkillRisesBehindAndFallsAheadOfThePlayerBeyondTheThreshold()
 	{
 		GroupAI group = Group(5.0f, -5.0f, 0.5f, 200.0f, -200.0f);
-		// a drift of 9 to 9.2 a tick, so each change is known within 2%
+		// a drift of 9 to 11 a tick, so each change is known within 10%
 		group.Setup(0.4f, 0.7f, 1.0f, 10.0f, 0.001f, 0.3f);
 		group.Update(1.0f);
 
-		Assert.InRange(Skill(1), 0.5f + 9.0f * 4.0f * 0.001f, 0.5f + 9.2f * 4.0f * 0.001f);
-		Assert.InRange(Skill(2), 0.5f - 9.2f * 4.0f * 0.001f, 0.5f - 9.0f * 4.0f * 0.001f);
+		Assert.InRange(Skill(1), 0.5f + 9.0f * 4.0f * 0.001f, 0.5f + 11.0f * 4.0f * 0.001f);
+		Assert.InRange(Skill(2), 0.5f - 11.0f * 4.0f * 0.001f, 0.5f - 9.0f * 4.0f * 0.001f);
 		Assert.Equal(0.5f, Skill(3));
 		Assert.Equal(0.7f, Skill(4));
 		Assert.Equal(0.4f, Skill(5));
@@ -270,8 +291,8 @@ public class RaceRules
 		Level.Car(1).GetComponent<VehicleAI>().Skill = 0.9f;
 		group.Reset();
 		group.Update(1.0f);
-		// at most 0.245 a tick
-		Assert.InRange(Skill(1), 0.655f, 0.855f);
+		// at most 0.055 a tick
+		Assert.InRange(Skill(1), 0.845f, 0.855f);
 		for (int t = 2; t < 12; ++t)
 			group.Update(t);
 		Assert.Equal(0.5f, Skill(1), 4);
