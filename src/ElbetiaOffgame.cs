@@ -500,10 +500,13 @@ public class ElbetiaOffgame : OffGame
 		{
 			// Special-race results are indexed by level minus NumChampionshipRaces. For a race
 			// started by BeginRaceOfTheWeek this equals currentWeek, the index GetROTWPlayed
-			// reads.
+			// reads. An earlier run of the week keeps its better place and lap.
+			bool playedBefore = rotwPlayed[rotwCurrentRace-NumChampionshipRaces];
 			rotwPlayed[rotwCurrentRace-NumChampionshipRaces] = true;
-			rotwBestPlacement[rotwCurrentRace-NumChampionshipRaces] = playerPlacement;
-			rotwBestLapTime[rotwCurrentRace-NumChampionshipRaces] = ui.BestLapTime[rotwCurrentRace];
+			if (!playedBefore || playerPlacement < rotwBestPlacement[rotwCurrentRace-NumChampionshipRaces])
+				rotwBestPlacement[rotwCurrentRace-NumChampionshipRaces] = playerPlacement;
+			if (!playedBefore || ui.BestLapTime[rotwCurrentRace] < rotwBestLapTime[rotwCurrentRace-NumChampionshipRaces])
+				rotwBestLapTime[rotwCurrentRace-NumChampionshipRaces] = ui.BestLapTime[rotwCurrentRace];
 			SaveAll();
 		}
 		else
@@ -636,11 +639,10 @@ public class ElbetiaOffgame : OffGame
 	{
 		for (int i = 0; i < pilots.Length; i++)
 		{
-			// Rotates the grid so the player starts last, at position 0. For example, with
-			// playerId 4, pilot 4 gets 11 - 0 = 11? No: pilot 4 gets 12 - 1 - 0 = 11 minus
-			// nothing... the formula gives the player NumPilots - 1 and the others descending
-			// positions cyclically after it.
-			pilots[i].gridPosition = NumPilots - 1 - (i - playerId + NumPilots) % NumPilots;
+			// Rotates the grid around the player, the special race's pilot in that flow: the player
+			// gets NumPilots - 1, the front, and the pilots after it descending positions in turn.
+			// For example, with player 4, pilot 5 gets 10.
+			pilots[i].gridPosition = NumPilots - 1 - (i - PlayerId + NumPilots) % NumPilots;
 		}
 	}
 	
@@ -995,8 +997,9 @@ public class ElbetiaOffgame : OffGame
 			light.active = true;
 		}
 		
-		// Upgrades selected but not raced are dropped from the pending cost on returning to the
-		// menu.
+		// Upgrades last one race: on returning to the menu they are dropped, and any cost not yet
+		// paid with them.
+		ClearPowerUps();
 		raceCost = 0;
 		
 		base.Run();

@@ -44,8 +44,8 @@ public class TestGame : RacingGame
 
   protected void OnRaceLapChanged(VehicleRaceData sender) {
     ElbetiaUI ui = UI as ElbetiaUI;
-    // Once the reward screen is showing, later lap events from any car are ignored.
-    if (ui.State == RewardPage.Instance) return;
+    // Lap events count only while racing: on the grid and reward pages, later crossings are ignored.
+    if (ui.State != RacingState.Instance) return;
 
     // The lap display is capped at the race length, so the lap counted on crossing the finish
     // never shows as laps + 1.

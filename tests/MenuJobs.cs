@@ -264,6 +264,10 @@ public class MenuJobs
 		Assert.Equal("LabelOrange", At("label", 44, 320).Style);
 		Assert.Equal("--:--:--", TextAt(160, 320));
 		Assert.Null(Play.Find("MENU"));
+		// The car goes on round by itself: crossing the line while the grid shows changes nothing.
+		Host.Run(60f);
+		Assert.Equal("Dave Wilson", TextAt(44, 320));
+		Assert.Equal("--:--:--", TextAt(160, 320));
 	}
 
 	[Fact]

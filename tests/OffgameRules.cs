@@ -107,6 +107,11 @@ public class OffgameRules
 		game.UnEquipPowerUp(3);
 		Assert.Equal(6000, game.AvailableCash);
 		Assert.True(game.GetPowerUp(6).equipped);
+
+		// they last one race: back at the menu they are dropped
+		game.Run();
+		Assert.False(game.GetPowerUp(6).equipped);
+		Assert.Equal(9000, game.AvailableCash);
 	}
 
 	[Fact]
@@ -186,6 +191,33 @@ public class OffgameRules
 		Assert.Equal(new[] { 5 }, players());
 		game.EndRaceOfTheWeek();
 		Assert.Equal(new[] { 0 }, players());
+	}
+
+	[Fact]
+	public void RaceOfTheWeekQualifiesItsPilotFromTheFrontAndKeepsTheBestPlaceOfTheWeek()
+	{
+		Play.Start("beginDate=110628", "todayDate=110705");
+		ElbetiaOffgame game = ElbetiaOffgame.Instance;
+		game.NewChampionship();
+		game.SelectPlayer(0, true);
+		int placement;
+		float lapTime;
+		// won first, then run again and finished last
+		foreach (bool win in new[] { true, false })
+		{
+			game.BeginRaceOfTheWeek();
+			game.SelectPlayer(2, false);
+			Level.Race();
+			Assert.Equal(ElbetiaOffgame.NumPilots - 1, game.GetPilot(5).gridPosition);
+			if (win)
+				Finish(5);
+			else
+				Finish(0, 1, 2, 3, 4, 6, 7, 8, 9, 10, 11);
+			game.EndRaceOfTheWeek();
+			game.Run();
+			Assert.True(game.GetROTWPlayed(out placement, out lapTime));
+			Assert.Equal(1, placement);
+		}
 	}
 
 	[Fact]

@@ -366,6 +366,8 @@ public class RaceJobs
 		Console.SetError(log);
 		Assert.False(Play.Shows("GAME PAUSED"));
 		Assert.True(moving());
+		// What was off before stays off: the motion blur this machine cannot run.
+		Assert.False(GameCamera.Instance.GetComponent<FSMotionBlur>().enabled);
 		// The resume plays again only what loops (engines, music), no one-shot sound.
 		foreach (string line in sounds.ToString().Split('\n'))
 			if (line.StartsWith("sound:"))

@@ -362,7 +362,14 @@ namespace UnityEngine
 			}
 			Call("Update");
 			Call("LateUpdate");
-			// No OnRenderImage: SystemInfo.supportsImageEffects is false.
+			// Each enabled image effect on a camera is handed the frame. Nothing is rendered, so there are
+			// no textures: an effect switches itself off, as SystemInfo.supportsImageEffects is false.
+			foreach (Camera camera in Live<Camera>())
+				foreach (Component c in camera.gameObject.components.ToArray())
+				{
+					MethodInfo m = c is MonoBehaviour && Runs((MonoBehaviour)c) ? Method(c.GetType(), "OnRenderImage", 2) : null;
+					if (m != null) m.Invoke(c, new object[2]);
+				}
 			Call("OnGUI");
 
 			inFrame = false;
