@@ -501,12 +501,13 @@ public class ElbetiaOffgame : OffGame
 			// Special-race results are indexed by level minus NumChampionshipRaces. For a race
 			// started by BeginRaceOfTheWeek this equals currentWeek, the index GetROTWPlayed
 			// reads. An earlier run of the week keeps its better place and lap.
-			bool playedBefore = rotwPlayed[rotwCurrentRace-NumChampionshipRaces];
-			rotwPlayed[rotwCurrentRace-NumChampionshipRaces] = true;
-			if (!playedBefore || playerPlacement < rotwBestPlacement[rotwCurrentRace-NumChampionshipRaces])
-				rotwBestPlacement[rotwCurrentRace-NumChampionshipRaces] = playerPlacement;
-			if (!playedBefore || ui.BestLapTime[rotwCurrentRace] < rotwBestLapTime[rotwCurrentRace-NumChampionshipRaces])
-				rotwBestLapTime[rotwCurrentRace-NumChampionshipRaces] = ui.BestLapTime[rotwCurrentRace];
+			int slot = rotwCurrentRace-NumChampionshipRaces;
+			bool playedBefore = rotwPlayed[slot];
+			rotwPlayed[slot] = true;
+			if (!playedBefore || playerPlacement < rotwBestPlacement[slot])
+				rotwBestPlacement[slot] = playerPlacement;
+			if (!playedBefore || ui.BestLapTime[rotwCurrentRace] < rotwBestLapTime[slot])
+				rotwBestLapTime[slot] = ui.BestLapTime[rotwCurrentRace];
 			SaveAll();
 		}
 		else

@@ -255,10 +255,13 @@ namespace UnityEngine
 			return found;
 		}
 
-		// As Unity, an exception in a message is logged and the loop goes on.
+		// As Unity, an exception in a message is logged and the loop goes on. The value is the first
+		// argument; any others are left empty.
 		static void Invoke(MethodInfo m, Component c, object value)
 		{
-			try { m.Invoke(c, m.GetParameters().Length == 0 ? null : new object[] { value }); }
+			object[] args = new object[m.GetParameters().Length];
+			if (args.Length > 0) args[0] = value;
+			try { m.Invoke(c, args.Length == 0 ? null : args); }
 			catch (TargetInvocationException e) { Debug.LogError(e.InnerException); }
 			catch (ArgumentException e) { Debug.LogError(e); }
 		}
@@ -366,10 +369,7 @@ namespace UnityEngine
 			// no textures: an effect switches itself off, as SystemInfo.supportsImageEffects is false.
 			foreach (Camera camera in Live<Camera>())
 				foreach (Component c in camera.gameObject.components.ToArray())
-				{
-					MethodInfo m = c is MonoBehaviour && Runs((MonoBehaviour)c) ? Method(c.GetType(), "OnRenderImage", 2) : null;
-					if (m != null) m.Invoke(c, new object[2]);
-				}
+					if (c is MonoBehaviour && Runs((MonoBehaviour)c)) Send(c, "OnRenderImage", 2, null);
 			Call("OnGUI");
 
 			inFrame = false;
