@@ -273,7 +273,7 @@ public class ElbetiaOffgame : OffGame
 	
 	public void PlayClick()
 	{
-		SoundsManager.Instance.PlaySuond(sndClick);
+		SoundsManager.Instance.PlaySound(sndClick);
 	}
 	
 	public void ApplyPilotTextures(GameObject vehicle, int pilotId)

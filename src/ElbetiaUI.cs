@@ -581,7 +581,7 @@ public class ElbetiaUI : UI {
 		if( !fuelBarLo && gas <= 0.35405f ){
 			fuelBarLo = true;
 			fuelBar.ImageRect = fuelBarLowImg;
-			Singleton<SoundsManager>.Instance.PlaySuond( TestGame.Instance.sndRadioFuel );
+			Singleton<SoundsManager>.Instance.PlaySound( TestGame.Instance.sndRadioFuel );
 		}
 	}
 	
@@ -601,9 +601,9 @@ public class ElbetiaUI : UI {
 		if( damageBars != fill ){
 			// The crash radio plays on reaching step 7 or 8.
 			if( fill == 7 ){
-				Singleton<SoundsManager>.Instance.PlaySuond( TestGame.Instance.sndRadioCrash );
+				Singleton<SoundsManager>.Instance.PlaySound( TestGame.Instance.sndRadioCrash );
 			}else if( fill == 8 ){
-				Singleton<SoundsManager>.Instance.PlaySuond( TestGame.Instance.sndRadioCrash );
+				Singleton<SoundsManager>.Instance.PlaySound( TestGame.Instance.sndRadioCrash );
 			}
 			damageBars = fill;
 		}
@@ -1158,7 +1158,7 @@ public class ElbetiaUI : UI {
 				// prevGas detects the frame where fuel first reaches zero, so the radio sound
 				// plays once. It is updated at the end of this block.
 				if( player.gas <= 0.0f && player.prevGas > 0.0f ){
-					Singleton<SoundsManager>.Instance.PlaySuond( TestGame.Instance.sndRadioFuel );
+					Singleton<SoundsManager>.Instance.PlaySound( TestGame.Instance.sndRadioFuel );
 				}
 				
 				if( ( player.engineOverheated && player.gas <= 0.0f ) || player.gas <= 0.0f ){

@@ -213,7 +213,7 @@ public class ElbetiaVehicle : MonoBehaviour {
 						if (raceData.NotifyChanges) {
 							if (soundFlag) {
 								ui.ShowPitPopup("Gas level restored");
-								Singleton<SoundsManager>.Instance.PlaySuond(TestGame.Instance.sndBox);
+								Singleton<SoundsManager>.Instance.PlaySound(TestGame.Instance.sndBox);
 							}
 						}
 						gas = 1.0f;
@@ -225,7 +225,7 @@ public class ElbetiaVehicle : MonoBehaviour {
 						if (raceData.NotifyChanges) {
 							if (soundFlag) {
 								ui.ShowPitPopup("Car damage repaired");
-								Singleton<SoundsManager>.Instance.PlaySuond(TestGame.Instance.sndBox);
+								Singleton<SoundsManager>.Instance.PlaySound(TestGame.Instance.sndBox);
 							}
 						}
 						damage = 0.0f;
@@ -237,7 +237,7 @@ public class ElbetiaVehicle : MonoBehaviour {
 						if (raceData.NotifyChanges) {
 							if (soundFlag) {
 								ui.ShowPitPopup("New tires installed");
-								Singleton<SoundsManager>.Instance.PlaySuond(TestGame.Instance.sndBox);
+								Singleton<SoundsManager>.Instance.PlaySound(TestGame.Instance.sndBox);
 							}
 						}
 						tires = 1.0f;
@@ -249,7 +249,7 @@ public class ElbetiaVehicle : MonoBehaviour {
 						if (raceData.NotifyChanges) {
 							if (soundFlag) {
 								ui.ShowPitPopup("Nitro tank filled up");
-								Singleton<SoundsManager>.Instance.PlaySuond(TestGame.Instance.sndBox);
+								Singleton<SoundsManager>.Instance.PlaySound(TestGame.Instance.sndBox);
 							}
 						}
 						nitro = 1.0f;
@@ -344,7 +344,7 @@ public class ElbetiaVehicle : MonoBehaviour {
 		}
 	}
 		
-	public void UpdateSplistream() {
+	public void UpdateSlipstream() {
 		if ((prevSlipstream == false)&&(slipstream == true))
 			SendMessageUpwards("SlipstreamActive", SendMessageOptions.DontRequireReceiver);
 		if ((prevSlipstream == true)&&(slipstream == false))
@@ -566,7 +566,7 @@ public class ElbetiaVehiclesMng {
 			l.Insert(index, i);
 			
 			// Slipstream flags are set here, after Update cleared them, and before
-			// UpdateSplistream reads them in the second loop.
+			// UpdateSlipstream reads them in the second loop.
 			i.CheckSlipstream();
 			i.CheckPitlane();
 		}
@@ -581,7 +581,7 @@ public class ElbetiaVehiclesMng {
 		if (nextRadioSoundTime == -1.0f || (totalTime >= nextRadioSoundTime)) {
 			if (nextRadioSoundTime != -1.0f) {
 				// Integer Random.Range excludes the upper bound, so indices 0 to 2 are used.
-				Singleton<SoundsManager>.Instance.PlaySuond(TestGame.Instance.sndRadioRandom[UnityEngine.Random.Range(0, 3)]);
+				Singleton<SoundsManager>.Instance.PlaySound(TestGame.Instance.sndRadioRandom[UnityEngine.Random.Range(0, 3)]);
 			}
 
 			nextRadioSoundTime = totalTime + UnityEngine.Random.Range(10.0f, 40.0f);
@@ -631,7 +631,7 @@ public class ElbetiaVehiclesMng {
 			if ((null == vehicle) || (vehicle.enabled == false))
 				continue;
 			
-			vehicle.UpdateSplistream();
+			vehicle.UpdateSlipstream();
 		}
 		
 		UpdateRadioSounds();

@@ -125,7 +125,7 @@ class RacingState : UI.StateType
 			helmet = null;
 		}
 		
-		Singleton<SoundsManager>.Instance.PlaySuond(TestGame.Instance.sndGo);
+		Singleton<SoundsManager>.Instance.PlaySound(TestGame.Instance.sndGo);
 		// The argument is true for a race and false for qualifying.
 		RacingGame.Instance.UnfreezeVehicles(!qualifications);
 	}

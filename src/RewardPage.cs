@@ -237,7 +237,7 @@ internal class RewardPage : UI.StateType {
 		// The jingle is played after sounds were muted above, so it is routed through that same
 		// SoundsManager.
 		if (this.playerPlacement == 1) {
-			Singleton<SoundsManager>.Instance.PlaySuond(TestGame.Instance.sndJinglePos);
+			Singleton<SoundsManager>.Instance.PlaySound(TestGame.Instance.sndJinglePos);
 		}
 	}
 

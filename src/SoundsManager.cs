@@ -73,7 +73,7 @@ public class SoundsManager : Singleton<SoundsManager>
 	/// <summary>
 	/// Plays a sound effect, unless sounds are off.
 	/// </summary>
-	public void PlaySuond( AudioSource sound )
+	public void PlaySound( AudioSource sound )
 	{
 		if (soundsActive)
 			sound.Play();

@@ -60,7 +60,7 @@ public class TestGame : RacingGame
       }
 
       if (sender.Lap == laps && !ui.Qualifications) {
-        SoundsManager.Instance.PlaySuond(TestGame.Instance.sndLastLap);
+        SoundsManager.Instance.PlaySound(TestGame.Instance.sndLastLap);
         ui.ShowMessagePopup("FINAL LAP");
       }
 
@@ -84,7 +84,7 @@ public class TestGame : RacingGame
     }
 
     if (sender.RaceEnded) {
-			SoundsManager.Instance.PlaySuond(TestGame.Instance.sndFinish);
+			SoundsManager.Instance.PlaySound(TestGame.Instance.sndFinish);
 
       vehiclesManager.OnRaceEnded(sender.GetComponent<ElbetiaVehicle>());
       ElbetiaOffgame.Instance.OnRaceEnded();

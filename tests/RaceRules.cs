@@ -175,7 +175,7 @@ public class RaceRules
 			for (int i = 0; i < Mathf.RoundToInt(seconds / dt); ++i)
 			{
 				player.temperature = temperature;
-				player.UpdateSplistream();
+				player.UpdateSlipstream();
 			}
 			return player.engineOverheated;
 		};
