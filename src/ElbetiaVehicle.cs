@@ -176,19 +176,19 @@ public class ElbetiaVehicle : MonoBehaviour {
 		if (ui.Qualifications)
 			return;
 		
-		bool aba = false;
+		bool inPitLane = false;
 		
 		TrackBranch branch = null;
 		if (trackData != null) {
 			branch = trackData.TrackBranch;
 			if ((branch != null) &&
 			    (trackData.Token != null) &&
-			    (branch.Mask == 2)) {
-				aba = true;
+			    (branch.Mask == (int)(Track.BranchFlags.BoxFinish))) {
+				inPitLane = true;
 			}
 		}
 		
-		if (aba) {
+		if (inPitLane) {
 			physics.LimitSpeed = 77.0f;
 			
 			float pitPos = trackData.TrackBranch.GetTrackPosition(trackData.Token, trackData.Longitudinal) - branch.StartLength;
@@ -202,8 +202,6 @@ public class ElbetiaVehicle : MonoBehaviour {
 			// -1 marks the first frame in the pit branch; no crossing can be detected until a
 			// previous position exists.
 			if (previousPitPos != -1.0f) {
-				int lapsRemaining = TestGame.Instance.laps;
-				
 				// Services happen in a fixed order (gas at 145, damage at 190, tires at 230, nitro
 				// at 270) and each waits for the previous one, so a car that skips a mark gets
 				// none of the later services.
@@ -263,12 +261,12 @@ public class ElbetiaVehicle : MonoBehaviour {
 		} else {
 			// Floor of damage*8 reaches 8 only at full damage (1.0), so the 145 limit applies only
 			// to a fully wrecked car.
-			int indamage = Mathf.FloorToInt (damage * 8);
+			int damageLevel = Mathf.FloorToInt (damage * 8);
 			// Running out of gas takes precedence; the damage limit is checked only when no gas
 			// limit was set.
 			physics.LimitSpeed = ((gas <= 0.0f)&&(raceData.NotifyChanges))? 90.0f : -1.0f;
 			if (physics.LimitSpeed == -1.0f) // no gas - no damage check
-				physics.LimitSpeed = (indamage >= 8 && raceData.NotifyChanges)? 145.0f : -1.0f;
+				physics.LimitSpeed = (damageLevel >= 8 && raceData.NotifyChanges)? 145.0f : -1.0f;
 		
 			// Leaving the pit branch resets the service sequence so the next stop starts again
 			// from gas.
@@ -324,22 +322,22 @@ public class ElbetiaVehicle : MonoBehaviour {
 			if (levelObject == o)
 				continue;
 			
-			VehicleTrackData ts = o.GetComponent<VehicleTrackData>();
+			VehicleTrackData otherTrackData = o.GetComponent<VehicleTrackData>();
 			
 			// In this vehicle's local space, negative y is treated as the other car being behind.
 			Vector3 point = transform.worldToLocalMatrix.MultiplyPoint(o.transform.position);
 			
-			float v = Mathf.Abs(ts.TrackPosition - mTrackPosition);
+			float trackGap = Mathf.Abs(otherTrackData.TrackPosition - mTrackPosition);
 			
-			// This marks the other car, not this one: a car gets slipstream when someone is behind
+			// This marks the other car, not this one: a car gets slipstream when someone is ahead of
 			// it within 80 track units and 0.2 lateral.
-			if ((point.y < 0.0f)&&(Mathf.Abs(ts.Trasversal - mTrasversal) < 0.2f)&&(v < maxSlipstreamDist)&&(!o.GetComponent<ElbetiaVehicle>().engineOverheated)) {
+			if ((point.y < 0.0f)&&(Mathf.Abs(otherTrackData.Trasversal - mTrasversal) < 0.2f)&&(trackGap < maxSlipstreamDist)&&(!o.GetComponent<ElbetiaVehicle>().engineOverheated)) {
 				o.GetComponent<ElbetiaVehicle>().slipstream = true;
 				
-				// Keeps the closest follower; Update resets this to 1000 each frame before the
-				// checks run.
-				if (v < o.GetComponent<ElbetiaVehicle>().lastSlipstreamDist)
-					o.GetComponent<ElbetiaVehicle>().lastSlipstreamDist = v;
+				// Keeps the gap to the closest car ahead; Update resets this to 1000 each frame before
+				// the checks run.
+				if (trackGap < o.GetComponent<ElbetiaVehicle>().lastSlipstreamDist)
+					o.GetComponent<ElbetiaVehicle>().lastSlipstreamDist = trackGap;
 			}
 		}
 	}
@@ -423,9 +421,9 @@ public class ElbetiaVehicle : MonoBehaviour {
 			ui.SetNitro(nitro);
 			ui.SetDamage(damage);
 			
-			int indamage = Mathf.RoundToInt (damage * 8);
+			int damageLevel = Mathf.RoundToInt (damage * 8);
 		
-			physics.Damaged = (indamage >= 8);
+			physics.Damaged = (damageLevel >= 8);
 		}
 	}
 	
@@ -517,10 +515,10 @@ public class ElbetiaVehicle : MonoBehaviour {
 		
 		// Only the first contact's normal is used; impacts up to 2.5 cause no damage, and 2.5
 		// above that adds 0.005.
-		float col = Mathf.Abs(Vector3.Dot(collision.relativeVelocity, collision.contacts[0].normal));
+		float impactSpeed = Mathf.Abs(Vector3.Dot(collision.relativeVelocity, collision.contacts[0].normal));
 		
-		if (col > 2.5f) {
-			damage = Mathf.Clamp01(damage + (col - 2.5f) * 0.002f);
+		if (impactSpeed > 2.5f) {
+			damage = Mathf.Clamp01(damage + (impactSpeed - 2.5f) * 0.002f);
 		}
 	}
 };
@@ -553,22 +551,22 @@ public class ElbetiaVehiclesMng {
 		List<ElbetiaVehicle> l = new List<ElbetiaVehicle>();
 		VehiclesComparer c = new VehiclesComparer();
 		
-		foreach (ElbetiaVehicle i in vehicles) {
-			if ((null == i) || (i.enabled == false))
+		foreach (ElbetiaVehicle vehicle in vehicles) {
+			if ((null == vehicle) || (vehicle.enabled == false))
 				continue;
 			
 			// Sorted insertion; equal positions insert at the match found, giving no fixed order
 			// among ties.
-			int index = l.BinarySearch(i, c);
+			int index = l.BinarySearch(vehicle, c);
 
 			index = index < 0 ? ~index : index;
 			
-			l.Insert(index, i);
+			l.Insert(index, vehicle);
 			
 			// Slipstream flags are set here, after Update cleared them, and before
 			// UpdateSlipstream reads them in the second loop.
-			i.CheckSlipstream();
-			i.CheckPitlane();
+			vehicle.CheckSlipstream();
+			vehicle.CheckPitlane();
 		}
 		
 		vehiclesByPos = l.ToArray();

@@ -23,28 +23,28 @@ public class FollowVehicleSimple : FiniteStateMachine.StateBase
 		Transform transform = vehicle.transform;
 
 		// vel is the sideways part of the car's velocity, measured along the vehicle's right axis.
-		Vector3 velRight = transform.TransformDirection( MathUtils.Vector3Right );
-		float vel = Vector3.Dot( vehicle.rigidbody.velocity, velRight );
+		Vector3 worldRight = transform.TransformDirection( MathUtils.Vector3Right );
+		float vel = Vector3.Dot( vehicle.rigidbody.velocity, worldRight );
 
-		Vector3 localTarget = transform.TransformPoint( targetOffset );
-		Vector3 localSource = transform.TransformPoint( sourceOffset );
+		Vector3 worldTarget = transform.TransformPoint( targetOffset );
+		Vector3 worldSource = transform.TransformPoint( sourceOffset );
 		// Pulls the camera back further as speed rises: at Speed 100 it moves back by 100 × 0.0015
 		// = 0.15 units.
-		localSource -= transform.TransformDirection( MathUtils.Vector3Forward ) * vehicle.Speed * velOffsetMultiplier;
+		worldSource -= transform.TransformDirection( MathUtils.Vector3Forward ) * vehicle.Speed * velOffsetMultiplier;
 
 		// Back to local space so the yaw below pivots around the vehicle's position rather than
 		// the world origin.
-		Vector3 baseLocalSource = transform.InverseTransformPoint( localSource );
+		Vector3 baseLocalSource = transform.InverseTransformPoint( worldSource );
 
 		// Swings the camera against sideways motion: a lateral velocity of 10 gives −3.5 degrees.
 		// The look target is not swung.
 		float yaw = -vel * sideOffsetMultiplier;
 
 		Quaternion q = transform.rotation * Quaternion.AngleAxis( yaw, MathUtils.Vector3Up );
-		localSource = transform.position + q * baseLocalSource;
+		worldSource = transform.position + q * baseLocalSource;
 
-		self.GameObject.transform.position = localSource;
-		self.GameObject.transform.LookAt( localTarget, MathUtils.Vector3Up );
+		self.GameObject.transform.position = worldSource;
+		self.GameObject.transform.LookAt( worldTarget, MathUtils.Vector3Up );
 	}
 
 	public override void OnExit( FiniteStateMachine.ObjectBase self, float time )

@@ -108,8 +108,8 @@ public class Track
       Debug.Log(String.Format("{0}-{1} -> {2}, {3}, {4} ({5})", branch.FirstToken.UniqueKey, branch.FirstToken.name, branch.LastToken.UniqueKey, branch.TokensCount, branch.StartLength, branch.Length));
       foreach(TrackBranch prevBranch in branch.PrevBranches)
         Debug.Log("Prev: " + prevBranch.LastToken.UniqueKey);
-      foreach(TrackBranch prevNext in branch.NextBranches)
-        Debug.Log("Next: " + prevNext.FirstToken.UniqueKey);
+      foreach(TrackBranch nextBranch in branch.NextBranches)
+        Debug.Log("Next: " + nextBranch.FirstToken.UniqueKey);
     }
 
     // setup start branch and the two previous ones
@@ -135,7 +135,7 @@ public class Track
   }
   protected void BuildRecursive(TrackBranch branch, Token startToken, TokensManager tokensManager, Queue<BranchBuildInfo> queue)
   {
-    Token original = null;
+    Token previous = null;
     Token current = startToken;
 
     bool complete = false;
@@ -147,10 +147,10 @@ public class Track
       complete = true;
       foreach (Token link in current.Links)
       {
-        // Skipping original stops the walk from stepping back onto the token it came from.
-        if (!link.IsTrackToken && link != original)
+        // Skipping previous stops the walk from stepping back onto the token it came from.
+        if (!link.IsTrackToken && link != previous)
         {
-          original = current;
+          previous = current;
           current = link;
           complete = false;
           break;
@@ -174,7 +174,7 @@ public class Track
     // close splines, start new branch for them
     foreach (Token link in current.NextLinks)
     {
-      if (original == link)
+      if (previous == link)
         continue;
       if (link.IsTrackToken) // already part of a branch
         continue;
@@ -322,9 +322,9 @@ public class TokensManager
     {
       // This will not work if we have more than 99 tokens per track
       string num = p.Key.Substring(p.Key.Length - 2).TrimStart('_');
-      int testNum = int.Parse(num, CultureInfo.InvariantCulture);
+      int tokenNumber = int.Parse(num, CultureInfo.InvariantCulture);
       Token prevToken;
-      if (testNum == 1)
+      if (tokenNumber == 1)
       {
         // Keys must be numbered t_1..t_Count contiguously. Token 1 links back to the last, and the
         // last forward to t_1. A missing key yields a null link.
@@ -332,16 +332,16 @@ public class TokensManager
       }
       else
       {
-        tokens.TryGetValue("t_" + (testNum - 1), out prevToken);
+        tokens.TryGetValue("t_" + (tokenNumber - 1), out prevToken);
       }
       Token nextToken;
-      if (tokens.Count == testNum)
+      if (tokens.Count == tokenNumber)
       {
         tokens.TryGetValue("t_1", out nextToken);
       }
       else
       {
-        tokens.TryGetValue("t_" + (testNum + 1), out nextToken);
+        tokens.TryGetValue("t_" + (tokenNumber + 1), out nextToken);
       }
       p.Value.Links.Clear();
       p.Value.Links.Add(nextToken);
@@ -356,32 +356,32 @@ public class TokensManager
     AutoLinkByPosition(0.0001f, 0.0001f, 0.00135f);
   }
 
-  public void AutoLinkByPosition(float e1, float e2, float e3)
+  public void AutoLinkByPosition(float searchExt, float straightEndExt, float curveEndExt)
   {
+    Dictionary<string, List<Token>> nearLinks = new Dictionary<string, List<Token>>();
     Dictionary<string, List<Token>> prevLinks = new Dictionary<string, List<Token>>();
     Dictionary<string, List<Token>> nextLinks = new Dictionary<string, List<Token>>();
-    Dictionary<string, List<Token>> links = new Dictionary<string, List<Token>>();
     foreach (Token token in tokens.Values)
     {
       token.Links.Clear();
       token.PrevLinks.Clear();
       token.NextLinks.Clear();
+      nearLinks.Add(token.UniqueKey, new List<Token>());
       prevLinks.Add(token.UniqueKey, new List<Token>());
       nextLinks.Add(token.UniqueKey, new List<Token>());
-      links.Add(token.UniqueKey, new List<Token>());
     }
 
     // Links stay empty until the loop below finishes. Each GetToken call here therefore tests only
     // otherToken and never walks on to its neighbours.
     foreach (Token token in tokens.Values)
     {
+      List<Token> near = nearLinks[token.UniqueKey];
       List<Token> prev = prevLinks[token.UniqueKey];
       List<Token> next = nextLinks[token.UniqueKey];
-      List<Token> link = links[token.UniqueKey];
 
       // Widens the longitudinal tolerance used by GetTokens during matching. It is reset to
       // MathUtils.Epsilon afterwards, so later queries use the tight value.
-      longitudinalExt = e1;
+      longitudinalExt = searchExt;
 
       Vector3 position;
       Vector3 tangent;
@@ -390,15 +390,15 @@ public class TokensManager
       {
         if (token == otherToken)
           continue;
-        // End tolerance: e3 for curves and e2 otherwise, compared against the hit's longitudinal
-        // value.
-        float trasversalExt = (token.Type == Token.TokenType.Curve) ? e3 : e2;
+        // End tolerance: curveEndExt for curves and straightEndExt otherwise, compared against the
+        // hit's longitudinal value.
+        float endExt = (token.Type == Token.TokenType.Curve) ? curveEndExt : straightEndExt;
         TokenHit result;
         if(GetToken(position, otherToken, out result))
         {
-          prev.Add(result.token);
-          if (result.longitudinal <= trasversalExt)
-            link.Add(result.token);
+          near.Add(result.token);
+          if (result.longitudinal <= endExt)
+            next.Add(result.token);
         }
       }
       token.TokenToWorld(0.0f, 0.0f, out position, out tangent);
@@ -406,32 +406,32 @@ public class TokensManager
       {
         if (token == otherToken)
           continue;
-        float trasversalExt = (token.Type == Token.TokenType.Curve) ? e3 : e2;
+        float endExt = (token.Type == Token.TokenType.Curve) ? curveEndExt : straightEndExt;
         TokenHit result;
         if(GetToken(position, otherToken, out result))
         {
-          prev.Add(result.token);
-          if (result.longitudinal >= 1.0f - trasversalExt)
-            next.Add(result.token);
+          near.Add(result.token);
+          if (result.longitudinal >= 1.0f - endExt)
+            prev.Add(result.token);
         }
       }
       // A token in a plain chain should touch exactly two neighbours.
-      if (prev.Count < 2) Debug.Log("missed links: " + token.UniqueKey);
-      if (prev.Count > 2) Debug.Log("extra links: " + token.UniqueKey + " (" + prev.Count + ")");
+      if (near.Count < 2) Debug.Log("missed links: " + token.UniqueKey);
+      if (near.Count > 2) Debug.Log("extra links: " + token.UniqueKey + " (" + near.Count + ")");
     }
     longitudinalExt = MathUtils.Epsilon;
     foreach (Token token in tokens.Values)
     {
+      List<Token> near = nearLinks[token.UniqueKey];
       List<Token> prev = prevLinks[token.UniqueKey];
       List<Token> next = nextLinks[token.UniqueKey];
-      List<Token> link = links[token.UniqueKey];
-      // The lists are applied crosswise: everything near either end goes to Links, start-end hits
-      // go to PrevLinks, and far-end hits go to NextLinks.
-      foreach (Token lt in prev)
+      // Everything near either end goes to Links, start-end hits go to PrevLinks, and far-end hits
+      // go to NextLinks.
+      foreach (Token lt in near)
         token.Links.Add(lt);
-      foreach (Token lt in next)
+      foreach (Token lt in prev)
         token.PrevLinks.Add(lt);
-      foreach (Token lt in link)
+      foreach (Token lt in next)
         token.NextLinks.Add(lt);
     }
   }
