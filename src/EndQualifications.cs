@@ -28,7 +28,6 @@ class EndQualifications : UI.StateType
         Singleton<SoundsManager>.Instance.SoundsActive = false;
 
         OverlaysBatch batch1 = ElbetiaOffgame.Instance.UI.GetBatch("offgame_1");
-        OverlaysBatch batch2 = ElbetiaOffgame.Instance.UI.GetBatch("offgame_3");
 
         raceRankBgs = new Overlay[3];
         raceRankBgs[0] = new Overlay(batch1, Matrix4x4.identity, new Rect(6, 108, 400, 99), new Rect(0, 74, 400, 99), Color.white);
@@ -40,9 +39,9 @@ class EndQualifications : UI.StateType
         // 1-based position in VehiclesByPosition.
         playerPlacement = 1;
         int i = 1;
-        foreach (ElbetiaVehicle nv in TestGame.Instance.VehiclesManager.VehiclesByPosition)
+        foreach (ElbetiaVehicle vehicle in TestGame.Instance.VehiclesManager.VehiclesByPosition)
         {
-            ElbetiaOffgame.Pilot p = ElbetiaOffgame.Instance.GetPilot(nv.pilotId);
+            ElbetiaOffgame.Pilot p = ElbetiaOffgame.Instance.GetPilot(vehicle.pilotId);
             if (p.isPlayer)        {
                 playerPlacement = i;
                 break;        }
@@ -61,18 +60,18 @@ class EndQualifications : UI.StateType
         GUI.Label(new Rect(6, 108, 291, 23), "STARTING GRID", "HeaderTitle");
         int rankIdxStart = 14;
         int rankNameStart = 44;
-        int rankPosStart = 160;
+        int rankTimeStart = 160;
         int rankLineY = 155;
 
         for (int i = 0; i < ElbetiaOffgame.NumPilots; ++i)
         {
             // Qualifying positions are 1-based, so row i shows position i+1.
-            ElbetiaOffgame.Pilot wr = ElbetiaOffgame.Instance.GetPilotByQualifications(i + 1);
+            ElbetiaOffgame.Pilot pilot = ElbetiaOffgame.Instance.GetPilotByQualifications(i + 1);
 
-            GUI.Label(new Rect(rankIdxStart, rankLineY, 20, 14), (i + 1).ToString(), (!wr.isPlayer) ? "LabelWhiteRight" : "LabelOrangeRight");
-            GUI.Label(new Rect(rankNameStart, rankLineY, 102, 14), wr.name, (!wr.isPlayer) ? "LabelWhite" : "LabelOrange");
+            GUI.Label(new Rect(rankIdxStart, rankLineY, 20, 14), (i + 1).ToString(), (!pilot.isPlayer) ? "LabelWhiteRight" : "LabelOrangeRight");
+            GUI.Label(new Rect(rankNameStart, rankLineY, 102, 14), pilot.name, (!pilot.isPlayer) ? "LabelWhite" : "LabelOrange");
             // Single.MaxValue marks a pilot with no lap time, shown as dashes.
-            GUI.Label(new Rect(rankPosStart, rankLineY, 86, 14), wr.lapTime != Single.MaxValue ? StringUtils.MillisecondsToTime(wr.lapTime, true) : "--:--:--", (!wr.isPlayer) ? "LabelWhite" : "LabelOrange");
+            GUI.Label(new Rect(rankTimeStart, rankLineY, 86, 14), pilot.lapTime != Single.MaxValue ? StringUtils.MillisecondsToTime(pilot.lapTime, true) : "--:--:--", (!pilot.isPlayer) ? "LabelWhite" : "LabelOrange");
             // Rows are 15 px apart starting at y 155.
             rankLineY += 15;
         }

@@ -101,25 +101,25 @@ public class GroupAI
 
 			if ( reset )
 			{
-				float dt2 = baseSkills[i] - skill;
+				float skillGap = baseSkills[i] - skill;
 
 				// Moves at most drift per tick toward the base. A gap within 0.001 counts as done.
-				if ( dt2 > 0.001f )
+				if ( skillGap > 0.001f )
 				{
 					finished = false;
-					skill += Mathf.Min( dt2, drift );
+					skill += Mathf.Min( skillGap, drift );
 				}
-				else if ( dt2 < -0.001f )
+				else if ( skillGap < -0.001f )
 				{
 					finished = false;
-					skill += Mathf.Max( dt2, -drift );
+					skill += Mathf.Max( skillGap, -drift );
 				}
 			}
 			else
 			{
 				float deltaPos = v.Value.RaceTrackPosition - playerPos;
 
-				// We want to have the AI be either deltaThreshold ahead or deltaThreshold behind player pos
+				// We want to have the AI within deltaThreshold of groupDistance ahead of the player
 				//
 				float distDelta = groupDistance - deltaPos;
 				// With groupDistance 0, an AI 3 behind gives distDelta 3. With drift 0.1, skill

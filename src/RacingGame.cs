@@ -257,11 +257,11 @@ public class RacingGame : Game
 		chassisTransform.GetComponent<LevelObject>().LayersMask = mask;
 		chassisTransform.GetComponent<LevelObject>().Initialize();
 
-		VehiclePhysics vehicleInfo = chassisTransform.GetComponent<VehiclePhysics>();
-		vehicleInfo.SetCamera( GameCamera.Instance.FSM );
+		VehiclePhysics physics = chassisTransform.GetComponent<VehiclePhysics>();
+		physics.SetCamera( GameCamera.Instance.FSM );
 
 		Transform chassisGfxTransform = vehicleTransform.Find( "veh_gfx" );
-		chassisGfxTransform.GetComponent<ChassisGraphics>().vehiclePhysics = vehicleInfo;
+		chassisGfxTransform.GetComponent<ChassisGraphics>().vehiclePhysics = physics;
 		chassisGfxTransform.GetComponent<LevelObject>().LayersMask = mask;
 		chassisGfxTransform.GetComponent<LevelObject>().Initialize();
 
@@ -272,13 +272,13 @@ public class RacingGame : Game
 		rendererMain.material.SetTexture( "_Cube", RenderSettings.skybox.GetTexture("_Tex") );
 
 		WheelGraphics wheel = vehicleTransform.Find( "veh_wheel_fl" ).GetComponent<WheelGraphics>();
-		wheel.vehiclePhysics = vehicleInfo;
+		wheel.vehiclePhysics = physics;
 		wheel.index = 0;
 		wheel.GetComponent<LevelObject>().LayersMask = mask;
 		wheel.GetComponent<LevelObject>().Initialize();
 
 		wheel = vehicleTransform.Find( "veh_wheel_fr" ).GetComponent<WheelGraphics>();
-		wheel.vehiclePhysics = vehicleInfo;
+		wheel.vehiclePhysics = physics;
 		wheel.index = 1;
 		wheel.GetComponent<LevelObject>().LayersMask = mask;
 		wheel.GetComponent<LevelObject>().Initialize();
@@ -286,19 +286,19 @@ public class RacingGame : Game
 		// The rear wheels use index 3 for right and 2 for left, not the order they are looked up
 		// in.
 		wheel = vehicleTransform.Find( "veh_wheel_br" ).GetComponent<WheelGraphics>();
-		wheel.vehiclePhysics = vehicleInfo;
+		wheel.vehiclePhysics = physics;
 		wheel.index = 3;
 		wheel.GetComponent<LevelObject>().LayersMask = mask;
 		wheel.GetComponent<LevelObject>().Initialize();
 
 		wheel = vehicleTransform.Find( "veh_wheel_bl" ).GetComponent<WheelGraphics>();
-		wheel.vehiclePhysics = vehicleInfo;
+		wheel.vehiclePhysics = physics;
 		wheel.index = 2;
 		wheel.GetComponent<LevelObject>().LayersMask = mask;
 		wheel.GetComponent<LevelObject>().Initialize();
 
-		chassisTransform.GetComponent<VehicleSounds>().vehiclePhysics = vehicleInfo;
-		chassisTransform.GetComponent<VehicleFx>().vehiclePhysics = vehicleInfo;
+		chassisTransform.GetComponent<VehicleSounds>().vehiclePhysics = physics;
+		chassisTransform.GetComponent<VehicleFx>().vehiclePhysics = physics;
 	}
 
 	public virtual void DisableVehicle(GameObject vehicle)
@@ -373,7 +373,7 @@ public class RacingGame : Game
 		Transform startTmp = LevelRoot.Instance.Root.Find( "level_transform_root/start_line/veh_chassis1" );
 		startTmp.position = new Vector3( startTmp.position.x, startTmp.position.y, startTmp.position.z + 10.0f );
 		
-		int numVehicles = 12;
+		int numVehicles = ElbetiaOffgame.NumPilots;
 		startingPositions = new Matrix4x4[ numVehicles ];
 		
 		for (int i = 0; i < numVehicles; ++i)

@@ -45,7 +45,7 @@ class RacingState : UI.StateType
 
 			boxBg1 = new Overlay(batch1, Matrix4x4.identity, new Rect(6f,104f,400f,99f), new Rect(0f,74f,400f,99f), Color.white);
 			boxBg2 = new Overlay(batch1, Matrix4x4.identity, new Rect(6f,203f,400f,44f), new Rect(0f,74f,400f,44f), Color.white);
-			header = new Overlay(batch1, Matrix4x4.identity, new Rect(6f,104f,291f+0f,38f), new Rect(0f,276f,291f,38f), Color.white);
+			header = new Overlay(batch1, Matrix4x4.identity, new Rect(6f,104f,291f,38f), new Rect(0f,276f,291f,38f), Color.white);
 			helmet = new Overlay(batch3, Matrix4x4.identity, new Rect(25f,157f,37f,30f), ElbetiaOffgame.Instance.GetHelmetImgRect(ElbetiaOffgame.Instance.PlayerPilot), Color.white);
 		}
 
@@ -104,7 +104,7 @@ class RacingState : UI.StateType
 				GUI.color = new Color(0f, 0f, 0f, 0.5f);
 				GUI.Box(new Rect(100f, 142f, 600f, 298f), string.Empty);
 				GUI.color = oldColor;
-				GUI.Box(new Rect(150, 142, 291+0, 38), string.Empty, "BoxHeader");
+				GUI.Box(new Rect(150, 142, 291, 38), string.Empty, "BoxHeader");
 			}
 		}
 	}

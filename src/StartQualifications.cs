@@ -14,7 +14,7 @@ class StartQualifications : UI.StateType
     public override void OnEnter(UI self, float time)
     {
         OverlaysBatch batch1 = ElbetiaOffgame.Instance.UI.GetBatch("offgame_1");
-        OverlaysBatch batch2 = ElbetiaOffgame.Instance.UI.GetBatch("offgame_3");
+        OverlaysBatch batch3 = ElbetiaOffgame.Instance.UI.GetBatch("offgame_3");
 
         // The two backgrounds share one source region, stacked at y 104 and 203, so the box is 143
         // pixels tall.
@@ -22,7 +22,7 @@ class StartQualifications : UI.StateType
         boxBg2 = new Overlay(batch1, Matrix4x4.identity, new Rect(6, 203, 400, 44), new Rect(0, 74, 400, 44), Color.white);
         header = new Overlay(batch1, Matrix4x4.identity, new Rect(6, 104, 291, 38), new Rect(0, 276, 291, 38), Color.white);
 
-        helmet = new Overlay(batch2, Matrix4x4.identity, new Rect(25, 157, 37, 30), ElbetiaOffgame.Instance.GetHelmetImgRect(ElbetiaOffgame.Instance.PlayerPilot), Color.white);
+        helmet = new Overlay(batch3, Matrix4x4.identity, new Rect(25, 157, 37, 30), ElbetiaOffgame.Instance.GetHelmetImgRect(ElbetiaOffgame.Instance.PlayerPilot), Color.white);
 
         // Reset on every entry, since the single shared instance keeps the flag from the previous
         // visit.

@@ -95,12 +95,12 @@ public class TestGame : RacingGame
 
 	protected override void OnInitializationBefore() {
     vehiclesManager = new ElbetiaVehiclesMng();
-    float ofs1X = -1f;
-    float ofs2X = -2f;
-    float ofs1Z = 0.01f;
-    float ofs2Z = 0.01f;
-    float ofs1ZN = 0.014f;
-    float ofs2ZN = 0.019f;
+    float lapTimeOfs2 = -1f;
+    float lapTimeOfs3 = -2f;
+    float minSkillOfs2 = 0.01f;
+    float maxSkillOfs2 = 0.01f;
+    float minSkillOfs3 = 0.014f;
+    float maxSkillOfs3 = 0.019f;
     // Three rows of per-track opponent skill, each with one entry per track. The second and third
     // rows reuse the first row's values with offsets: for the first track the second row gives
     // (0.570, 0.615, 84, 2) and the third gives (0.574, 0.624, 83, 2).
@@ -133,57 +133,57 @@ public class TestGame : RacingGame
       },
 
       {
-        new TrackSkill(0.560000f+ofs1Z, 0.605000f+ofs2Z, 85f+ofs1X, 2f),
-        new TrackSkill(0.612000f+ofs1Z, 0.655000f+ofs2Z, 80f+ofs1X, 2f),
-        new TrackSkill(0.610000f+ofs1Z, 0.672000f+ofs2Z, 46f+ofs1X, 2f),
-        new TrackSkill(0.595000f+ofs1Z, 0.660000f+ofs2Z, 75f+ofs1X, 2f),
-        new TrackSkill(0.675000f+ofs1Z, 0.755000f+ofs2Z, 54f+ofs1X, 2f),
-        new TrackSkill(0.585000f+ofs1Z, 0.635000f+ofs2Z, 83f+ofs1X, 2f),
-        new TrackSkill(0.645000f+ofs1Z, 0.715000f+ofs2Z, 46f+ofs1X, 2f),
-        new TrackSkill(0.575000f+ofs1Z, 0.635000f+ofs2Z, 80f+ofs1X, 2f),
-        new TrackSkill(0.590000f+ofs1Z, 0.636000f+ofs2Z, 94f+ofs1X, 2f),
-        new TrackSkill(0.565000f+ofs1Z, 0.630000f+ofs2Z, 71f+ofs1X, 2f),
-        new TrackSkill(0.562000f+ofs1Z, 0.608000f+ofs2Z, 78f+ofs1X, 2f),
-        new TrackSkill(0.590000f+ofs1Z, 0.720000f+ofs2Z, 44f+ofs1X, 2f),
-        new TrackSkill(0.590000f+ofs1Z, 0.635000f+ofs2Z, 81f+ofs1X, 2f),
-        new TrackSkill(0.575000f+ofs1Z, 0.633000f+ofs2Z, 88f+ofs1X, 2f),
-        new TrackSkill(0.665000f+ofs1Z, 0.745000f+ofs2Z, 51f+ofs1X, 2f),
-        new TrackSkill(0.575000f+ofs1Z, 0.615000f+ofs2Z, 78f+ofs1X, 2f),
-        new TrackSkill(0.663000f+ofs1Z, 0.743000f+ofs2Z, 53f+ofs1X, 2f),
-        new TrackSkill(0.580000f+ofs1Z, 0.640000f+ofs2Z, 80f+ofs1X, 2f),
-        new TrackSkill(0.625000f+ofs1Z, 0.703000f+ofs2Z, 49f+ofs1X, 2f),
-        new TrackSkill(0.555000f+ofs1Z, 0.590000f+ofs2Z, 79f+ofs1X, 2f),
-        new TrackSkill(0.560000f+ofs1Z, 0.630000f+ofs2Z, 81f+ofs1X, 2f),
-        new TrackSkill(0.573000f+ofs1Z, 0.630000f+ofs2Z, 81f+ofs1X, 2f),
-        new TrackSkill(0.570000f+ofs1Z, 0.616000f+ofs2Z, 75f+ofs1X, 2f),
-        new TrackSkill(0.667000f+ofs1Z, 0.743000f+ofs2Z, 53f+ofs1X, 2f)
+        new TrackSkill(0.560000f+minSkillOfs2, 0.605000f+maxSkillOfs2, 85f+lapTimeOfs2, 2f),
+        new TrackSkill(0.612000f+minSkillOfs2, 0.655000f+maxSkillOfs2, 80f+lapTimeOfs2, 2f),
+        new TrackSkill(0.610000f+minSkillOfs2, 0.672000f+maxSkillOfs2, 46f+lapTimeOfs2, 2f),
+        new TrackSkill(0.595000f+minSkillOfs2, 0.660000f+maxSkillOfs2, 75f+lapTimeOfs2, 2f),
+        new TrackSkill(0.675000f+minSkillOfs2, 0.755000f+maxSkillOfs2, 54f+lapTimeOfs2, 2f),
+        new TrackSkill(0.585000f+minSkillOfs2, 0.635000f+maxSkillOfs2, 83f+lapTimeOfs2, 2f),
+        new TrackSkill(0.645000f+minSkillOfs2, 0.715000f+maxSkillOfs2, 46f+lapTimeOfs2, 2f),
+        new TrackSkill(0.575000f+minSkillOfs2, 0.635000f+maxSkillOfs2, 80f+lapTimeOfs2, 2f),
+        new TrackSkill(0.590000f+minSkillOfs2, 0.636000f+maxSkillOfs2, 94f+lapTimeOfs2, 2f),
+        new TrackSkill(0.565000f+minSkillOfs2, 0.630000f+maxSkillOfs2, 71f+lapTimeOfs2, 2f),
+        new TrackSkill(0.562000f+minSkillOfs2, 0.608000f+maxSkillOfs2, 78f+lapTimeOfs2, 2f),
+        new TrackSkill(0.590000f+minSkillOfs2, 0.720000f+maxSkillOfs2, 44f+lapTimeOfs2, 2f),
+        new TrackSkill(0.590000f+minSkillOfs2, 0.635000f+maxSkillOfs2, 81f+lapTimeOfs2, 2f),
+        new TrackSkill(0.575000f+minSkillOfs2, 0.633000f+maxSkillOfs2, 88f+lapTimeOfs2, 2f),
+        new TrackSkill(0.665000f+minSkillOfs2, 0.745000f+maxSkillOfs2, 51f+lapTimeOfs2, 2f),
+        new TrackSkill(0.575000f+minSkillOfs2, 0.615000f+maxSkillOfs2, 78f+lapTimeOfs2, 2f),
+        new TrackSkill(0.663000f+minSkillOfs2, 0.743000f+maxSkillOfs2, 53f+lapTimeOfs2, 2f),
+        new TrackSkill(0.580000f+minSkillOfs2, 0.640000f+maxSkillOfs2, 80f+lapTimeOfs2, 2f),
+        new TrackSkill(0.625000f+minSkillOfs2, 0.703000f+maxSkillOfs2, 49f+lapTimeOfs2, 2f),
+        new TrackSkill(0.555000f+minSkillOfs2, 0.590000f+maxSkillOfs2, 79f+lapTimeOfs2, 2f),
+        new TrackSkill(0.560000f+minSkillOfs2, 0.630000f+maxSkillOfs2, 81f+lapTimeOfs2, 2f),
+        new TrackSkill(0.573000f+minSkillOfs2, 0.630000f+maxSkillOfs2, 81f+lapTimeOfs2, 2f),
+        new TrackSkill(0.570000f+minSkillOfs2, 0.616000f+maxSkillOfs2, 75f+lapTimeOfs2, 2f),
+        new TrackSkill(0.667000f+minSkillOfs2, 0.743000f+maxSkillOfs2, 53f+lapTimeOfs2, 2f)
       },
 
       {
-        new TrackSkill(0.560000f+ofs1ZN, 0.605000f+ofs2ZN, 85f+ofs2X, 2f),
-        new TrackSkill(0.612000f+ofs1ZN, 0.655000f+ofs2ZN, 80f+ofs2X, 2f),
-        new TrackSkill(0.610000f+ofs1ZN, 0.672000f+ofs2ZN, 46f+ofs2X, 2f),
-        new TrackSkill(0.595000f+ofs1ZN, 0.660000f+ofs2ZN, 75f+ofs2X, 2f),
-        new TrackSkill(0.675000f+ofs1ZN, 0.755000f+ofs2ZN, 54f+ofs2X, 2f),
-        new TrackSkill(0.585000f+ofs1ZN, 0.635000f+ofs2ZN, 83f+ofs2X, 2f),
-        new TrackSkill(0.645000f+ofs1ZN, 0.715000f+ofs2ZN, 46f+ofs2X, 2f),
-        new TrackSkill(0.575000f+ofs1ZN, 0.635000f+ofs2ZN, 80f+ofs2X, 2f),
-        new TrackSkill(0.590000f+ofs1ZN, 0.636000f+ofs2ZN, 94f+ofs2X, 2f),
-        new TrackSkill(0.565000f+ofs1ZN, 0.630000f+ofs2ZN, 71f+ofs2X, 2f),
-        new TrackSkill(0.562000f+ofs1ZN, 0.608000f+ofs2ZN, 78f+ofs2X, 2f),
-        new TrackSkill(0.590000f+ofs1ZN, 0.720000f+ofs2ZN, 44f+ofs2X, 2f),
-        new TrackSkill(0.590000f+ofs1ZN, 0.635000f+ofs2ZN, 81f+ofs2X, 2f),
-        new TrackSkill(0.575000f+ofs1ZN, 0.633000f+ofs2ZN, 88f+ofs2X, 2f),
-        new TrackSkill(0.665000f+ofs1ZN, 0.745000f+ofs2ZN, 51f+ofs2X, 2f),
-        new TrackSkill(0.575000f+ofs1ZN, 0.615000f+ofs2ZN, 78f+ofs2X, 2f),
-        new TrackSkill(0.663000f+ofs1ZN, 0.743000f+ofs2ZN, 53f+ofs2X, 2f),
-        new TrackSkill(0.580000f+ofs1ZN, 0.640000f+ofs2ZN, 80f+ofs2X, 2f),
-        new TrackSkill(0.625000f+ofs1ZN, 0.703000f+ofs2ZN, 49f+ofs2X, 2f),
-        new TrackSkill(0.555000f+ofs1ZN, 0.590000f+ofs2ZN, 79f+ofs2X, 2f),
-        new TrackSkill(0.560000f+ofs1ZN, 0.630000f+ofs2ZN, 81f+ofs2X, 2f),
-        new TrackSkill(0.573000f+ofs1ZN, 0.630000f+ofs2ZN, 81f+ofs2X, 2f),
-        new TrackSkill(0.570000f+ofs1ZN, 0.616000f+ofs2ZN, 75f+ofs2X, 2f),
-        new TrackSkill(0.667000f+ofs1ZN, 0.743000f+ofs2ZN, 53f+ofs2X, 2f)
+        new TrackSkill(0.560000f+minSkillOfs3, 0.605000f+maxSkillOfs3, 85f+lapTimeOfs3, 2f),
+        new TrackSkill(0.612000f+minSkillOfs3, 0.655000f+maxSkillOfs3, 80f+lapTimeOfs3, 2f),
+        new TrackSkill(0.610000f+minSkillOfs3, 0.672000f+maxSkillOfs3, 46f+lapTimeOfs3, 2f),
+        new TrackSkill(0.595000f+minSkillOfs3, 0.660000f+maxSkillOfs3, 75f+lapTimeOfs3, 2f),
+        new TrackSkill(0.675000f+minSkillOfs3, 0.755000f+maxSkillOfs3, 54f+lapTimeOfs3, 2f),
+        new TrackSkill(0.585000f+minSkillOfs3, 0.635000f+maxSkillOfs3, 83f+lapTimeOfs3, 2f),
+        new TrackSkill(0.645000f+minSkillOfs3, 0.715000f+maxSkillOfs3, 46f+lapTimeOfs3, 2f),
+        new TrackSkill(0.575000f+minSkillOfs3, 0.635000f+maxSkillOfs3, 80f+lapTimeOfs3, 2f),
+        new TrackSkill(0.590000f+minSkillOfs3, 0.636000f+maxSkillOfs3, 94f+lapTimeOfs3, 2f),
+        new TrackSkill(0.565000f+minSkillOfs3, 0.630000f+maxSkillOfs3, 71f+lapTimeOfs3, 2f),
+        new TrackSkill(0.562000f+minSkillOfs3, 0.608000f+maxSkillOfs3, 78f+lapTimeOfs3, 2f),
+        new TrackSkill(0.590000f+minSkillOfs3, 0.720000f+maxSkillOfs3, 44f+lapTimeOfs3, 2f),
+        new TrackSkill(0.590000f+minSkillOfs3, 0.635000f+maxSkillOfs3, 81f+lapTimeOfs3, 2f),
+        new TrackSkill(0.575000f+minSkillOfs3, 0.633000f+maxSkillOfs3, 88f+lapTimeOfs3, 2f),
+        new TrackSkill(0.665000f+minSkillOfs3, 0.745000f+maxSkillOfs3, 51f+lapTimeOfs3, 2f),
+        new TrackSkill(0.575000f+minSkillOfs3, 0.615000f+maxSkillOfs3, 78f+lapTimeOfs3, 2f),
+        new TrackSkill(0.663000f+minSkillOfs3, 0.743000f+maxSkillOfs3, 53f+lapTimeOfs3, 2f),
+        new TrackSkill(0.580000f+minSkillOfs3, 0.640000f+maxSkillOfs3, 80f+lapTimeOfs3, 2f),
+        new TrackSkill(0.625000f+minSkillOfs3, 0.703000f+maxSkillOfs3, 49f+lapTimeOfs3, 2f),
+        new TrackSkill(0.555000f+minSkillOfs3, 0.590000f+maxSkillOfs3, 79f+lapTimeOfs3, 2f),
+        new TrackSkill(0.560000f+minSkillOfs3, 0.630000f+maxSkillOfs3, 81f+lapTimeOfs3, 2f),
+        new TrackSkill(0.573000f+minSkillOfs3, 0.630000f+maxSkillOfs3, 81f+lapTimeOfs3, 2f),
+        new TrackSkill(0.570000f+minSkillOfs3, 0.616000f+maxSkillOfs3, 75f+lapTimeOfs3, 2f),
+        new TrackSkill(0.667000f+minSkillOfs3, 0.743000f+maxSkillOfs3, 53f+lapTimeOfs3, 2f)
       }
     };
 
@@ -535,21 +535,21 @@ public class TestGame : RacingGame
 
     vehiclesManager.Update();
 
-    FiniteStateMachine gameCamera = Singleton<GameCamera>.Instance.FSM;
+    FiniteStateMachine cameraFsm = Singleton<GameCamera>.Instance.FSM;
     if (PlayerVehicle != null) {
       VehicleAI ai = PlayerVehicle.GetComponent<VehicleAI>();
       // The C key toggles between the two cameras only while the player is driving by hand. While
       // the AI drives, the view is forced back to the follow camera.
       if (!ai.enabled) {
         if (Input.GetKeyDown(KeyCode.C)) {
-          if (CameraStates.FollowClassic2State == gameCamera.State) {
-            gameCamera.State = CameraStates.OnState;
-          } else if (CameraStates.OnState == gameCamera.State) {
-            gameCamera.State = CameraStates.FollowClassic2State;
+          if (CameraStates.FollowClassic2State == cameraFsm.State) {
+            cameraFsm.State = CameraStates.OnState;
+          } else if (CameraStates.OnState == cameraFsm.State) {
+            cameraFsm.State = CameraStates.FollowClassic2State;
           }
         }
-      } else if (CameraStates.OnState == gameCamera.State) {
-        gameCamera.State = CameraStates.FollowClassic2State;
+      } else if (CameraStates.OnState == cameraFsm.State) {
+        cameraFsm.State = CameraStates.FollowClassic2State;
       }
     }
   }
