@@ -99,13 +99,13 @@ public class ElbetiaUI : UI {
 	
 		skin = Resources.Load( "Skin", typeof( GUISkin ) ) as GUISkin;		
 		
-		var o5 = RegisterBatch( "offgame_5", 1, "Offgame/atlas_cups" );
-		var o4 = RegisterBatch( "offgame_4", 512, "Offgame/atlas_4" );
+		RegisterBatch( "offgame_5", 1, "Offgame/atlas_cups" );
+		RegisterBatch( "offgame_4", 512, "Offgame/atlas_4" );
 		var o3 = RegisterBatch( "offgame_3", 512, "Offgame/atlas_3" );
 		var o1 = RegisterBatch( "offgame_1", 512, "Offgame/atlas_1" );
-		var o2 = RegisterBatch( "offgame_2", 512, "Offgame/atlas_2" );
+		RegisterBatch( "offgame_2", 512, "Offgame/atlas_2" );
 		
-		var o6 = RegisterBatch( "startpage", 1, "Offgame/StartpageBackground" );
+		RegisterBatch( "startpage", 1, "Offgame/StartpageBackground" );
 		
 		offgameFrame	= new Composition( o1, Matrix4x4.identity,
 						new Rect(  45, 45, 6, 3 ),
@@ -116,7 +116,7 @@ public class ElbetiaUI : UI {
 		smallLogos	= new Overlay( o1, Matrix4x4.identity,
 						new Rect( 0, 0, 310, 59 ),
 						new Rect( 135,452, 310, 59 ),
-						new Color(1, 1, 1) );
+						Color.white );
 		
 		ingameOverlays = new List<Overlay>();
 		
@@ -124,7 +124,7 @@ public class ElbetiaUI : UI {
 			new Overlay( o3, Matrix4x4.identity,
 				new Rect( 0, 543, 173, 48 ),
 				new Rect( 339, 312, 173, 48 ),
-				new Color(1, 1, 1, 1.0f )
+				Color.white
 			)
 		);
 		
@@ -132,7 +132,7 @@ public class ElbetiaUI : UI {
 			new Overlay( o3, Matrix4x4.identity,
 				new Rect( 22, 517, 82, 24 ),
 				new Rect( 141, 315, 82, 24 ),
-				new Color(1, 1, 1, 1.0f )
+				Color.white
 			)
 		);
 		
@@ -140,7 +140,7 @@ public class ElbetiaUI : UI {
 			nitroBar = new Overlay( o3, Matrix4x4.identity,
 				new Rect( 0, 545, 171, 24 ),
 				new Rect( 0, 355, 171, 24 ),
-				new Color(1, 1, 1, 1.0f )
+				Color.white
 			)
 		);
 		
@@ -148,7 +148,7 @@ public class ElbetiaUI : UI {
 			fuelBar = new Overlay( o3, Matrix4x4.identity,
 				new Rect( 0, 577, 142, 13 ),
 				new Rect( 0, 329, 142, 13 ),
-				new Color(1, 1, 1, 1.0f )
+				Color.white
 			)
 		);
 		
@@ -156,7 +156,7 @@ public class ElbetiaUI : UI {
 			damageBar = new Overlay( o3, Matrix4x4.identity,
 				new Rect( 24, 522, 77, 16 ),
 				new Rect( 141, 339, 77, 16 ),
-				new Color(1, 1, 1, 1.0f )
+				Color.white
 			)
 		);
 		
@@ -167,7 +167,7 @@ public class ElbetiaUI : UI {
 			new Overlay( o3, Matrix4x4.identity,
 				new Rect( 0, 517, 215, 75 ),
 				new Rect( 297, 361, 215, 75 ),
-				new Color(1, 1, 1, 1.0f )
+				Color.white
 			)
 		);
 		
@@ -177,7 +177,7 @@ public class ElbetiaUI : UI {
 			new Overlay( o3, Matrix4x4.identity,
 				new Rect( 607, 438, 182, 134 ),
 				new Rect( 0, 378, 182, 134 ),
-				new Color(1, 1, 1, 1.0f )
+				Color.white
 			)
 		);
 		
@@ -185,7 +185,7 @@ public class ElbetiaUI : UI {
 			arrowVel = new Overlay( o3, Matrix4x4.identity,
 				new Rect( 699, 448, 24, 81 ),
 				new Rect( 182, 431, 24, 81 ),
-				new Color(1, 1, 1, 1.0f )
+				Color.white
 			)
 		);
 		
@@ -193,7 +193,7 @@ public class ElbetiaUI : UI {
 			new Overlay( o3, Matrix4x4.identity,
 				new Rect( 12, 412, 43, 88 ),
 				new Rect( 0, 237, 43, 88 ),
-				new Color(1, 1, 1, 1.0f )
+				Color.white
 			)
 		);
 
@@ -206,25 +206,25 @@ public class ElbetiaUI : UI {
 			new Overlay( o3, Matrix4x4.identity,
 				new Rect( 13, 425, 6, 13 ),
 				greenTireImg,
-				new Color(1, 1, 1, 1.0f )
+				Color.white
 			);
 		tireOverlays[1] =
 			new Overlay( o3, Matrix4x4.identity,
 				new Rect( 46, 425, 6, 13 ),
 				greenTireImg,
-				new Color(1, 1, 1, 1.0f )
+				Color.white
 			);
 		tireOverlays[2] =
 			new Overlay( o3, Matrix4x4.identity,
 				new Rect( 46, 474, 6, 13 ),
 				greenTireImg,
-				new Color(1, 1, 1, 1.0f )
+				Color.white
 			);
 		tireOverlays[3] =
 			new Overlay( o3, Matrix4x4.identity,
 				new Rect( 13, 474, 6, 13 ),
 				greenTireImg,
-				new Color(1, 1, 1, 1.0f )
+				Color.white
 			);
 
 		tiresColor = TireColor.Green;
@@ -236,7 +236,7 @@ public class ElbetiaUI : UI {
 			new Overlay( o3, Matrix4x4.identity,
 				new Rect( 70, 407, 33, 97 ),
 				new Rect( 47, 232, 33, 97 ),
-				new Color(1, 1, 1, 1.0f )
+				Color.white
 			)
 		);
 		
@@ -244,7 +244,7 @@ public class ElbetiaUI : UI {
 			thermometer = new Overlay( o3, Matrix4x4.identity,
 				thermoScrRect,
 				thermoBlueRect,
-				new Color(1, 1, 1, 1.0f )
+				Color.white
 			)
 		);
 
@@ -252,7 +252,7 @@ public class ElbetiaUI : UI {
 			raceData = new Overlay( o3, Matrix4x4.identity,
 				new Rect( 549, 11, 251, 75 ),
 				new Rect( 261, 437, 251, 75 ),
-				new Color(1, 1, 1, 1.0f )
+				Color.white
 			)
 		);
 		
@@ -288,62 +288,62 @@ public class ElbetiaUI : UI {
 		Overlay popupOverlay = new Overlay( o3, Matrix4x4.identity,
 			new Rect( 191, 183, 405, 105 ),
 			new Rect( 0, 54, 405, 105 ),
-			new Color(1, 1, 1, 1.0f )
+			Color.white
 		);
 		
 		Overlay overlayBlueA1 = new Overlay( o1, Matrix4x4.identity,
 			new Rect( 100, 142, 300, 99 ),
 			new Rect( 0, 175, 300, 99 ),
-			new Color(1, 1, 1, 1.0f )
+			Color.white
 		);
 
 		Overlay overlayBlueA2 = new Overlay( o1, Matrix4x4.identity,
 			new Rect( 100, 241, 300, 99 ),
 			new Rect( 0, 175, 300, 99 ),
-			new Color(1, 1, 1, 1.0f )
+			Color.white
 		);
 
 		Overlay overlayBlueB1 = new Overlay( o1, Matrix4x4.identity,
 			new Rect( 400, 142, 300, 99 ),
 			new Rect( 100, 74, 300, 99 ),
-			new Color(1, 1, 1, 1.0f )
+			Color.white
 		);
 
 		Overlay overlayBlueB2 = new Overlay( o1, Matrix4x4.identity,
 			new Rect( 400, 241, 300, 99 ),
 			new Rect( 100, 74, 300, 99 ),
-			new Color(1, 1, 1, 1.0f )
+			Color.white
 		);
 
 		Overlay overlayBlueC = new Overlay( o1, Matrix4x4.identity,
 			new Rect( 150, 142, 291, 38 ),
 			new Rect( 0, 276, 291, 38 ),
-			new Color(1, 1, 1, 1.0f )
+			Color.white
 		);
 
 		Overlay overlayBlueD = new Overlay( o1, Matrix4x4.identity,
 			new Rect( 100, 340, 300, 99 ),
 			new Rect( 0, 175, 300, 99 ),
-			new Color(1, 1, 1, 1.0f )
+			Color.white
 		);
 
 		Overlay overlayBlueE = new Overlay( o1, Matrix4x4.identity,
 			new Rect( 400, 340, 300, 99 ),
 			new Rect( 100, 74, 300, 99 ),
-			new Color(1, 1, 1, 1.0f )
+			Color.white
 		);
 
 		Overlay warningOverlay = new Overlay( o3, Matrix4x4.identity,
 			new Rect( 191, 83, 405, 105 ),
 			new Rect( 0, 54, 405, 105 ),
-			new Color(1, 1, 1, 1.0f )
+			Color.white
 		);
 		
 
 		Overlay warningOverlayB = new Overlay( o3, Matrix4x4.identity,
 			new Rect( 191, 283, 405, 105 ),
 			new Rect( 0, 54, 405, 105 ),
-			new Color(1, 1, 1, 1.0f )
+			Color.white
 		);
 
 
@@ -597,15 +597,15 @@ public class ElbetiaUI : UI {
 		damageBar.ScreenRect = new Rect( 24 + Mathf.RoundToInt( -70 * ( 1.0f - damage ) ), 522, 77, 16 );
 		// This splits damage 0..1 into 0..8 steps, for example 0.8 gives 6. Values above 6 (7 or
 		// 8) turn on the damage warning frame, the label and the pit-stop message.
-		int fill = Mathf.FloorToInt( damage * 8 );
-		if( damageBars != fill ){
+		int bars = Mathf.FloorToInt( damage * 8 );
+		if( damageBars != bars ){
 			// The crash radio plays on reaching step 7 or 8.
-			if( fill == 7 ){
+			if( bars == 7 ){
 				Singleton<SoundsManager>.Instance.PlaySound( TestGame.Instance.sndRadioCrash );
-			}else if( fill == 8 ){
+			}else if( bars == 8 ){
 				Singleton<SoundsManager>.Instance.PlaySound( TestGame.Instance.sndRadioCrash );
 			}
-			damageBars = fill;
+			damageBars = bars;
 		}
 	}
 	
@@ -694,12 +694,12 @@ public class ElbetiaUI : UI {
 		speedTrapBg1 = new Overlay( o1, Matrix4x4.identity,
 						new Rect( 490, 89, 400, 99 ),
 						new Rect( 0, 175, 400, 99 ),
-						new Color(1, 1, 1, 1.0f ) );
+						Color.white );
 		
 		speedTrapBg2 = new Overlay( o1, Matrix4x4.identity,
 						new Rect( 490, 188, 400, 3 ),
 						new Rect( 0, 175, 400, 3 ),
-						new Color(1, 1, 1, 1.0f ) );
+						Color.white );
 	}
 	
 	public void HideSpeedTrap(){
@@ -983,7 +983,7 @@ public class ElbetiaUI : UI {
 		
 		// Gaps are measured against the player's trap time. playerPos is 1-based, which is why the
 		// index uses -1.
-		float firstSpeedTrapTime = vehiclesByPos[ playerPos -1 ]
+		float playerSpeedTrapTime = vehiclesByPos[ playerPos -1 ]
 					.GetSpeedTrapTime( speedTrapLap, speedTrapIndex );
 		
 		int numShow = Mathf.Min( 5, vehiclesByPos.Length );
@@ -1029,7 +1029,7 @@ public class ElbetiaUI : UI {
 				bool isValid = vh.IsSpeedTrapTimeValid( speedTrapLap, speedTrapIndex );
 				string timediff = "--:--:--";
 				if( isValid ){
-					float diff = firstSpeedTrapTime -
+					float diff = playerSpeedTrapTime -
 						vh.GetSpeedTrapTime( speedTrapLap, speedTrapIndex );
 					// A positive difference means this car crossed the trap earlier than the
 					// reference, so it is shown with a "-" sign.
@@ -1124,11 +1124,9 @@ public class ElbetiaUI : UI {
 			ElbetiaVehicle player = RacingGame.Instance.PlayerVehicle.GetComponent<ElbetiaVehicle>();
 			
 			float now = timeSource.TotalTime;
-			int lapsNum;
 			
 			if( player != null ){
-				lapsNum = TestGame.Instance.laps;
-				if( player.RaceData.Lap <= lapsNum ){
+				if( player.RaceData.Lap <= TestGame.Instance.laps ){
 					// These warnings blink on a 1.5 s cycle and are visible 1.1 s of it. The
 					// offsets of 0, 500 and 1000 ms stagger the three warnings so they flash in
 					// turn.
