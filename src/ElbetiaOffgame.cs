@@ -279,10 +279,10 @@ public class ElbetiaOffgame : OffGame
 	public void ApplyPilotTextures(GameObject vehicle, int pilotId)
 	{
 		Pilot pilot = pilots[pilotId];
-		Renderer parent = vehicle.transform.parent.Find("veh_gfx").GetComponent<MeshRenderer>();
-		parent.sharedMaterial.SetTexture("_MainTex", pilot.texChassis);
-		parent.sharedMaterial.SetTexture("_PSponsor", pilot.texPersonalSponsor);
-		parent.sharedMaterial.SetTexture("_TSponsor", pilot.texTeamSponsor);
+		Renderer gfxRenderer = vehicle.transform.parent.Find("veh_gfx").GetComponent<MeshRenderer>();
+		gfxRenderer.sharedMaterial.SetTexture("_MainTex", pilot.texChassis);
+		gfxRenderer.sharedMaterial.SetTexture("_PSponsor", pilot.texPersonalSponsor);
+		gfxRenderer.sharedMaterial.SetTexture("_TSponsor", pilot.texTeamSponsor);
 	}
 	
 	public void EndChampionship()
@@ -364,7 +364,7 @@ public class ElbetiaOffgame : OffGame
 	
 	public void ForceStartLevel(int levelId, bool drift)
 	{
-		if (levelId < 12)
+		if (levelId < NumChampionshipRaces)
 		{
 			// Debug entry: the player is always pilot 4 or 5, the two pilots of team 2. Level ids
 			// 12 and up are special-race levels.
@@ -468,7 +468,7 @@ public class ElbetiaOffgame : OffGame
 		int placement = 1;
 		int playerPlacement = 1;
 		// The race distance is track length times laps. Dividing it by the player's race time
-		// gives a speed in the vehicle's native units before the km/h conversion.
+		// gives a speed in the vehicle's native units before the mph conversion.
 		float totalDist = RacingGame.Instance.Track.Length * RacingGame.Instance.laps;
 		Pilot player = null;
 		averageSpeed = 0.0f;
@@ -492,9 +492,9 @@ public class ElbetiaOffgame : OffGame
 			placement++;
 		}
 		
-		// Multiplying by 0.6213712 turns km/h into mph, so the displayed average is in miles per
-		// hour. averageSpeed stays 0 if no vehicle is marked as the player.
-		averageSpeed *= VehicleUtils.ToKmh * 0.6213712f;
+		// The displayed average is in miles per hour. averageSpeed stays 0 if no vehicle is marked
+		// as the player.
+		averageSpeed *= VehicleUtils.ToMph;
 		
 		if (rotwFlow)
 		{
@@ -588,8 +588,8 @@ public class ElbetiaOffgame : OffGame
 					if (pilot.isPlayer)
 					{
 						// i is the 0-based rank and bestChampRank is 1-based, so i < bestChampRank
-						// means strictly better. For example, a stored 3 is replaced by index 1,
-						// which is rank 2.
+						// means the same rank or better. For example, a stored 3 is replaced by index
+						// 1, which is rank 2.
 						if (pilot.bestChampRank == -1 || i < pilot.bestChampRank)
 						{
 							pilot.bestChampRank = i + 1;
@@ -723,7 +723,7 @@ public class ElbetiaOffgame : OffGame
 	{
 		// Cash left after upgrades already queued. The price of an equipped upgrade in the same
 		// group is credited back, since equipping replaces it.
-		int cost = availableCash - raceCost;
+		int cashLeft = availableCash - raceCost;
 		
 		PowerUp powerUp = powerups[powerUpId];
 		DebugUtils.Assert(!powerUp.equipped);
@@ -735,13 +735,13 @@ public class ElbetiaOffgame : OffGame
 			{
 				if (pup.group == powerUp.group && pup.equipped)
 				{
-					cost += pup.price;
+					cashLeft += pup.price;
 					break;
 				}
 			}
 		}
 		
-		return cost >= powerUp.price;
+		return cashLeft >= powerUp.price;
 	}
 	
 	public void EquipPowerUp(int powerUpId)
@@ -989,9 +989,9 @@ public class ElbetiaOffgame : OffGame
 
 
 		RenderSettings.skybox = null;
-		RenderSettings.ambientLight = new Color(0.0f, 0.0f, 0.0f);
+		RenderSettings.ambientLight = Color.black;
 
-		GameCamera.Instance.camera.backgroundColor = new Color(0.0f, 0.0f, 0.0f, 1.0f);
+		GameCamera.Instance.camera.backgroundColor = Color.black;
 		
 		foreach (var light in offgameLights)
 		{
@@ -1143,7 +1143,7 @@ public class ElbetiaOffgame : OffGame
 		// The next special-race date is begin plus (absWeek + 1) whole weeks, computed before
 		// currentWeek is wrapped, so it keeps moving forward past the end of the cycle. The 7L
 		// keeps the multiplication in long arithmetic.
-		nextRotW = new DateTime(begin.Ticks + (currentWeek + 1) * 7L * 24 * 60 * 60 * TimeSpan.TicksPerSecond);
+		nextRotW = new DateTime(begin.Ticks + (currentWeek + 1) * 7L * TimeSpan.TicksPerDay);
 		// The week wraps onto the special-race slots: with 24 levels and 12 championship races
 		// there are 12 slots, so absolute week 13 uses slot 1.
 		currentWeek = currentWeek % (levels.Length - NumChampionshipRaces);
