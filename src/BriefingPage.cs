@@ -37,7 +37,6 @@ class BriefingPage : UI.StateType
         Singleton<GameCamera>.Instance.Fader.FadeIn(1.0f);
 
         OverlaysBatch batch1 = ElbetiaOffgame.Instance.UI.GetBatch("offgame_1");
-        OverlaysBatch batch2 = ElbetiaOffgame.Instance.UI.GetBatch("offgame_4");
 
         // create progress boxes
         boxBg1 = new Overlay(batch1, Matrix4x4.identity, new Rect(6, 90, 400, 99), new Rect(0, 74, 400, 99), Color.white);
@@ -70,22 +69,22 @@ class BriefingPage : UI.StateType
 
         // Twelve tick marks, one per calendar race, 61 px apart starting at x 64; even races get
         // the tall 26 px tick, odd ones the short 10 px tick.
-        lines = new Overlay[12];
-        for (int i = 0; i < 12; ++i)
+        lines = new Overlay[ElbetiaOffgame.NumChampionshipRaces];
+        for (int i = 0; i < ElbetiaOffgame.NumChampionshipRaces; ++i)
         {
             Rect r = lineRects[i % 2];
             lines[i] = new Overlay(batch1, Matrix4x4.identity, new Rect(64 + i * 61, 445, r.width, r.height), r, Color.white);
         }
 
-        // The arrow is centred on the current race's tick: race 3 gives 64 + 3*61 - 19 = 230, with
-        // the 41-wide arrow spanning 230..271 around x 247.
+        // The arrow is centred on the current race's tick: race 3 gives 64 + 3*61 - 19 = 228, with
+        // the 41-wide arrow spanning 228..269 around x 247.
         calendarArrow = new Overlay(batch1, Matrix4x4.identity,
             new Rect(64 + ElbetiaOffgame.Instance.CurrentRace * 61 - 19, 421, 41, 38),
             new Rect(2, 19, 41, 38), Color.white);
 
-        // Only the vehicle with NotifyChanges set stays enabled; the code after the loop uses v,
-        // so at least one such vehicle must exist or v is null there.
-        GameObject v = null;
+        // Only the vehicle with NotifyChanges set stays enabled; the code after the loop uses
+        // playerVehicle, so at least one such vehicle must exist or playerVehicle is null there.
+        GameObject playerVehicle = null;
         foreach (GameObject veh in RacingGame.Instance.Vehicles)
         {
             VehiclePhysics p = veh.GetComponent<VehiclePhysics>();
@@ -96,7 +95,7 @@ class BriefingPage : UI.StateType
             if (raceData.NotifyChanges)
             {
                 RacingGame.Instance.EnableVehicle(veh);
-                v = veh;
+                playerVehicle = veh;
             }
             else
             {
@@ -116,9 +115,9 @@ class BriefingPage : UI.StateType
         // The car is placed at a fixed offset from the track's first evaluated point in x and y,
         // with z taken from the track start position.
         Vector3 startPosition = new Vector3(point1.x + 115.73378f + 0.2f, point1.y + 4.234225f + 46.1f, RacingGame.Instance.Track.StartPosition.z + 0.65f);
-        v.rigidbody.position = startPosition;
-        v.rigidbody.rotation = new Quaternion(0, 0, 0, 1);
-        v.GetComponent<VehiclePhysics>().resetWheels();
+        playerVehicle.rigidbody.position = startPosition;
+        playerVehicle.rigidbody.rotation = Quaternion.identity;
+        playerVehicle.GetComponent<VehiclePhysics>().resetWheels();
         // Vehicles stay locked while this page is shown; OnExit unlocks them and switches the
         // camera back.
         RacingGame.Instance.LockVehicles();
@@ -140,12 +139,12 @@ class BriefingPage : UI.StateType
             "Then return to the garage to select the sponsors\n" +
             "and powerups you want to use for this race.", "LabelMidLeft");
         
-        for (int r = 0; r < 12; ++r)
+        for (int r = 0; r < ElbetiaOffgame.NumChampionshipRaces; ++r)
         {
             // Race names alternate between two heights to match the tall and short calendar ticks
             // and keep neighbouring names from overlapping.
-            int odd = (r % 2 != 0) ? 10 : 26;
-            GUI.Label(new Rect(3 + r * 61, 445 + odd, 122, 20), ElbetiaOffgame.Instance.GetRaceName(r), "LabelMid");
+            int tickHeight = (r % 2 != 0) ? 10 : 26;
+            GUI.Label(new Rect(3 + r * 61, 445 + tickHeight, 122, 20), ElbetiaOffgame.Instance.GetRaceName(r), "LabelMid");
         }
 
         if (GUI.Button(new Rect(559, 501, 219, 82), string.Empty, "GO") && !popupOn)

@@ -98,10 +98,10 @@ class ChoosePilot : UI.StateType
             helmet1.ImageRect = ElbetiaOffgame.Instance.GetHelmetImgRect(selectedTeamId, true);
             helmet2.ImageRect = ElbetiaOffgame.Instance.GetHelmetImgRect(selectedTeamId, false);
 
-            GameObject parent = car.transform.Find("veh_chassis").gameObject;
+            GameObject chassis = car.transform.Find("veh_chassis").gameObject;
             // Applies the selected pilot's textures; team 2 with the second pilot gives pilot id
             // 5.
-            ElbetiaOffgame.Instance.ApplyPilotTextures(parent, selectedTeamId * 2 + (firstPilotSelected ? 0 : 1));
+            ElbetiaOffgame.Instance.ApplyPilotTextures(chassis, selectedTeamId * 2 + (firstPilotSelected ? 0 : 1));
             if (ElbetiaOffgame.Instance.GetTeamAvailable(selectedTeamId))
             {
                 for (int i = 0; i < winStars.Length; ++i)
@@ -109,7 +109,6 @@ class ChoosePilot : UI.StateType
                     winStars[i].Visibility = false;
                 }
 
-                MeshRenderer teamMesh = parent.transform.parent.Find("veh_gfx").GetComponent<MeshRenderer>();
                 boxBg5.Visibility = false;
             }
             else
@@ -123,7 +122,6 @@ class ChoosePilot : UI.StateType
                     winStars[i].ImageRect = (winDiff <= i) ? grayStarRect : orangeStarRect;
                 }
 
-                MeshRenderer teamMesh = parent.transform.parent.Find("veh_gfx").GetComponent<MeshRenderer>();
                 boxBg5.Visibility = true;
             }
 
@@ -252,8 +250,7 @@ class ChoosePilot : UI.StateType
                 case 3:
                     text += "3rd";
                     break;
-                // All other ranks take "th", so 21, 22 and 23 read as "21th", "22nd" is not
-                // produced.
+                // All other ranks take "th".
                 default:
                     text += playerPilot.bestChampRank;
                     text += "th";

@@ -225,7 +225,7 @@ internal class GaragePage : UI.StateType
 		// Places the car at a fixed offset from the start of the track's root branch so the garage
 		// camera frames it.
 		playerVehicle.rigidbody.position = new Vector3(p.x + 115.73378f + .2f, p.y + 4.234225f + 46.1f, RacingGame.Instance.Track.StartPosition.z + .65f);
-		playerVehicle.rigidbody.rotation = new Quaternion(0.0f, 0.0f, 0.0f, 1.0f);
+		playerVehicle.rigidbody.rotation = Quaternion.identity;
 		playerVehicle.GetComponent<VehiclePhysics>().resetWheels();
 		RacingGame.Instance.LockVehicles();
 		

@@ -244,9 +244,9 @@ internal class RewardPage : UI.StateType {
 	public override void OnExec( UI self, float time ) {}
 
 	public override void OnGUIExec( UI self, float time ) {
-		// While a popup is in front, buttons still draw, but clicks are ignored by the !hide
+		// While a popup is in front, buttons still draw, but clicks are ignored by the !popupOn
 		// checks. The screen is then dimmed at the end of this method.
-		bool hide = ElbetiaOffgame.Instance.UI.GetPopupHolder("main_holder").FrontPopup != null;
+		bool popupOn = ElbetiaOffgame.Instance.UI.GetPopupHolder("main_holder").FrontPopup != null;
 
 		if (this.step >= 1 && this.step < 3) {
 			GUI.Label(new Rect(6.0f, 212.0f, 291.0f, 23.0f), "RACE RANK", "HeaderTitle");
@@ -324,14 +324,14 @@ internal class RewardPage : UI.StateType {
 				GUI.Label(new Rect(pointsLeft, top, 32.0f, 14.0f), "POINTS", "Header");
 			top += 15;
 
-			foreach (ElbetiaVehicle veh2 in this.vehiclesByPos) {
-				ElbetiaOffgame.Pilot pilot = ElbetiaOffgame.Instance.GetPilot(veh2.pilotId);
+			foreach (ElbetiaVehicle veh in this.vehiclesByPos) {
+				ElbetiaOffgame.Pilot pilot = ElbetiaOffgame.Instance.GetPilot(veh.pilotId);
 				// Points are looked up by finishing position. The value only depends on the row
 				// index, not on the pilot.
 				int points = ElbetiaOffgame.Instance.GetPlacementPoints(placement);
 				GUI.Label(new Rect(rankLeft, top, 20.0f, 14.0f), placement.ToString(), !pilot.isPlayer ? "LabelWhiteRight" : "LabelOrangeRight");
 				GUI.Label(new Rect(pilotLeft, top, 102.0f, 14.0f), pilot.name, !pilot.isPlayer ? "LabelWhite" : "LabelOrange");
-				GUI.Label(new Rect(timeLeft, top, 86.0f, 14.0f), StringUtils.MillisecondsToTime(veh2.RaceData.RaceTime, true), !pilot.isPlayer ? "LabelWhite" : "LabelOrange");
+				GUI.Label(new Rect(timeLeft, top, 86.0f, 14.0f), StringUtils.MillisecondsToTime(veh.RaceData.RaceTime, true), !pilot.isPlayer ? "LabelWhite" : "LabelOrange");
 				if (!ElbetiaOffgame.Instance.RaceOfTheWeek)
 					GUI.Label(new Rect(pointsLeft, top, 32.0f, 14.0f), points.ToString(), !pilot.isPlayer ? "LabelWhiteRight" : "LabelOrangeRight");
 				top += 15;
@@ -374,24 +374,24 @@ internal class RewardPage : UI.StateType {
 					}
 				}
 			}
-			string endStr;
+			string rankStr;
 			switch (this.champPlacement) {
 			case 1:
-				endStr = "1st";
+				rankStr = "1st";
 				break;
 			case 2:
-				endStr = "2nd";
+				rankStr = "2nd";
 				break;
 			case 3:
-				endStr = "3rd";
+				rankStr = "3rd";
 				break;
 			default:
 				// Any rank above 3 gets "th". For example, 21 becomes "21th".
-				endStr = this.champPlacement + "th";
+				rankStr = this.champPlacement + "th";
 				break;
 			}
 			GUI.Label(new Rect(18.0f, 222.0f, 760.0f, 33.0f), placeStr, "LabelBigOrange");
-			GUI.Label(new Rect(135.0f, 290.0f, 180.0f, 160.0f), endStr, "ChampRank");
+			GUI.Label(new Rect(135.0f, 290.0f, 180.0f, 160.0f), rankStr, "ChampRank");
 			if (ElbetiaOffgame.Instance.NewTeamAvailable) {
 				GUI.Label(new Rect(166.0f, 462.0f, 85.0f, 33.0f), "NEW TEAMS UNLOCKED!", "LabelOrange");
 			}
@@ -435,7 +435,7 @@ internal class RewardPage : UI.StateType {
 		// Continue becomes available once all tables for the mode are visible. That is step 2 for
 		// a championship race and step 1 for the race of the week.
 		if ( (!ElbetiaOffgame.Instance.RaceOfTheWeek && 2 <= this.step) || (ElbetiaOffgame.Instance.RaceOfTheWeek && 1 <= this.step) ) {
-			if (GUI.Button(new Rect(559.0f, 522.0f, 219.0f, 60.0f), string.Empty, "Continue") && !hide) {
+			if (GUI.Button(new Rect(559.0f, 522.0f, 219.0f, 60.0f), string.Empty, "Continue") && !popupOn) {
 				ElbetiaOffgame.Instance.PlayClick();
 				++this.step;
 				if (ElbetiaOffgame.Instance.RaceOfTheWeek) {
@@ -481,7 +481,7 @@ internal class RewardPage : UI.StateType {
 		}
 		// Everything below this line only runs when a popup is in front, so FrontPopup is non-null
 		// there.
-		if (!hide) return;
+		if (!popupOn) return;
 
 		Color prevColor = GUI.color;
 		// Dims the whole screen with half-transparent black. The help popup gets a second, darker
