@@ -40,8 +40,8 @@ public class CameraStates
 	public static StartCamera StartCamState = new StartCamera();
 
 	/// <summary>
-	/// Call this before any vehicle-based state runs, because their OnExec uses vehicle without a
-	/// null check. GameStartState has no vehicle and is not set here.
+	/// Call this before the garage or start camera runs, because their OnExec uses vehicle without
+	/// a null check. GameStartState has no vehicle and is not set here.
 	/// </summary>
 	public static void SetPlayerVehicle( VehiclePhysics vehicle )
 	{

@@ -43,7 +43,7 @@ public class ChassisGraphics : MonoBehaviour
 			RenderTexture cube = RacingCubemaps.Instance.CubeMap;
 			// A null cubemap leaves the previous _Cube texture in place.
 			if(cube != null)
-				renderer.material.SetTexture("_Cube", cube as Texture);
+				renderer.material.SetTexture("_Cube", cube);
 		}
 	}
 }

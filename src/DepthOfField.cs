@@ -88,7 +88,7 @@ public class DepthOfField : MonoBehaviour {
 			// This is the horizontal pass. Off OpenGL the offset is in UV units (4/1280 for blur 4
 			// at 1280 wide); on OpenGL it is the raw blur with a 1/downsampling scale.
 			material.SetVector("_TexelOffsetScale",
-				(!isOpenGL) ? new Vector4((float)blur/source.width,0,0,0) : new Vector4((float)blur,0,1.0f/downsampling,0)
+				(!isOpenGL) ? new Vector4((float)blur/source.width,0,0,0) : new Vector4(blur,0,1.0f/downsampling,0)
 				);
 			material.SetTexture("_DOF", color4);
 			Graphics.Blit(null, color4b, material, 0);		
@@ -98,7 +98,7 @@ public class DepthOfField : MonoBehaviour {
 			RenderTexture color4c = RenderTexture.GetTemporary(source.width, source.height, 0);
 
 			material.SetVector("_TexelOffsetScale",
-				(!isOpenGL) ? new Vector4(0,(float)blur/source.height,0,0) : new Vector4(0,(float)blur,1.0f,0)			
+				(!isOpenGL) ? new Vector4(0,(float)blur/source.height,0,0) : new Vector4(0,blur,1.0f,0)			
 				);
 			material.SetTexture("_DOF", color4b);
 			Graphics.Blit(source, color4c, material, 0);		

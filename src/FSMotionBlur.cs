@@ -71,10 +71,9 @@ public class FSMotionBlur : MonoBehaviour {
 
 	private void FixedUpdate()
 	{
-		Matrix4x4 currentView = camera.worldToCameraMatrix;
 		// prevView is refreshed only on physics steps. Camera motion is therefore measured against
 		// the last fixed step, not the last rendered frame.
-		prevView = currentView;
+		prevView = camera.worldToCameraMatrix;
 	}
 
 	private void UpdateParams()

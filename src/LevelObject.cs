@@ -81,7 +81,7 @@ public class LevelObject : MonoBehaviour
 		// cache transform
 		_transform = transform;
 		
-		// compute local bounds
+		// compute world bounds
 		if( renderer != null ) {
 			
 			_bounds = renderer.bounds;

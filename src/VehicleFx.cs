@@ -3,8 +3,8 @@ using UnityEngine;
 public class VehicleFx : MonoBehaviour
 {
 	protected VehiclePhysics _vehPhysics;
-	protected Vector3 lastLocalCollisionPoint = new Vector3(0.0f,0.0f,0.0f);
-	protected Vector3 lastContactNormal = new Vector3(0.0f,0.0f,0.0f);
+	protected Vector3 lastLocalCollisionPoint = Vector3.zero;
+	protected Vector3 lastContactNormal = Vector3.zero;
 	protected GameObject engineParticles;
 	protected GameObject damageParticles;
 	protected GameObject sparkleParticles;
@@ -62,7 +62,7 @@ public class VehicleFx : MonoBehaviour
 			if(null != engineParticles)
 			{
 				engineParticles.transform.position = _vehPhysics.VehicleToWorld(new Vector3(0, 1.8f, -0.2f));
-				engineParticles.transform.LookAt(engineParticles.transform.position + new Vector3(0,0,1), MathUtils.Vector3Up);
+				engineParticles.transform.LookAt(engineParticles.transform.position + MathUtils.Vector3Up, MathUtils.Vector3Up);
 				ParticleEmitter emitter = engineParticles.GetComponent<ParticleEmitter>();
 				emitter.emit = veh.engineOverheated;
 				emitter.worldVelocity = new Vector3(-velocity.x * 0.3f, -velocity.y * 0.3f, 1.5f);
@@ -77,7 +77,7 @@ public class VehicleFx : MonoBehaviour
 			if(null != damageParticles)
 			{
 				damageParticles.transform.position = _vehPhysics.VehicleToWorld(new Vector3(0, -1, -0.1f));
-				damageParticles.transform.LookAt(damageParticles.transform.position + new Vector3(0,0,1), MathUtils.Vector3Up);
+				damageParticles.transform.LookAt(damageParticles.transform.position + MathUtils.Vector3Up, MathUtils.Vector3Up);
 				ParticleEmitter emitter = damageParticles.GetComponent<ParticleEmitter>();
 				// Damage is quantised into eighths, so black smoke shows only at damage 1.0 or
 				// more. For example, 0.99 floors to level 7 and shows no smoke.
@@ -229,16 +229,16 @@ public class VehicleFx : MonoBehaviour
 		if(null == veh || !veh.RaceData.NotifyChanges)
 			return;
 		
-		lastLocalCollisionPoint = new Vector3(0.0f,0.0f,0.0f);
-		lastContactNormal = new Vector3(0.0f,0.0f,0.0f);
+		lastLocalCollisionPoint = Vector3.zero;
+		lastContactNormal = Vector3.zero;
 		int i;
 		for(i = 0; i < collision.contacts.Length; i++)
 		{
 			// Is this the ground?
 			if(Vector3.Dot(collision.contacts[i].normal,MathUtils.Vector3Up) > 0.75f)
 			{
-				lastLocalCollisionPoint = new Vector3(0.0f,0.0f,0.0f);
-				lastContactNormal = new Vector3(0.0f,0.0f,0.0f);
+				lastLocalCollisionPoint = Vector3.zero;
+				lastContactNormal = Vector3.zero;
 				return;
 			}
 			
@@ -246,7 +246,7 @@ public class VehicleFx : MonoBehaviour
 			lastContactNormal += collision.contacts[i].normal;
 		}
 		
-		lastLocalCollisionPoint /= (float)collision.contacts.Length;
+		lastLocalCollisionPoint /= collision.contacts.Length;
 		lastLocalCollisionPoint = vehiclePhysics.WorldToVehicle(collision.contacts[0].point);
 		lastContactNormal.Normalize();
 		// While in contact there is no timeout: OnCollisionExit stamps the time it ends.
